@@ -307,7 +307,7 @@ namespace USB_Suite
             }
             try
             {
-                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Internet Explorer\ZoneMap");
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap");
             }
             catch (Exception)
             {
@@ -364,19 +364,16 @@ namespace USB_Suite
                     }
                     else if (valueType.Equals("System.String[]"))
                     {
-                        string[] strArray = new string[input.Length];
-                        for (int i = 0; i < input.Length; i++)
-                        {
-                            strArray[i] = Convert.ToString(input[i]);
-                        }
-                        value = strArray;
+                        // A multi-string value is exported one string a line.
+                        value = input.Split('\n');
                     }
                     else if (valueType.Equals("System.Byte[]"))
                     {
-                        byte[] buffer = new byte[input.Length];
-                        for (int j = 0; j < input.Length; j++)
+                        // Two hex digits a byte, as readRegistry and readValues write them.
+                        byte[] buffer = new byte[input.Length / 2];
+                        for (int j = 0; j < buffer.Length; j++)
                         {
-                            buffer[j] = Convert.ToByte(input[j]);
+                            buffer[j] = Convert.ToByte(input.Substring(j * 2, 2), 16);
                         }
                         value = buffer;
                     }
@@ -434,10 +431,10 @@ namespace USB_Suite
                     byte[] bytes = (byte[]) key.GetValue(valueName);
                     foreach (byte b in bytes)
                     {
-                        // Each byte is appended as uppercase hex through ToString("X"), e.g. 0x0A
-                        // gives "A" and 0xFF gives "FF".
+                        // Each byte is appended as two uppercase hex digits through ToString("X2"),
+                        // e.g. 0x0A gives "0A" and 0xFF gives "FF".
                         short number = Convert.ToInt16(b.ToString());
-                        hexValue = hexValue + number.ToString("X");
+                        hexValue = hexValue + number.ToString("X2");
                     }
                     // The value sits in CDATA so characters such as < and & need no escaping;
                     // Path, ValueName and ValueType are written unescaped.
@@ -445,7 +442,7 @@ namespace USB_Suite
                 }
                 else
                 {
-                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", key.GetValue(valueName).ToString().Trim(), "]]></Value></RegistryKey>" });
+                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", (key.GetValue(valueName) is string[] ? string.Join("\n", (string[]) key.GetValue(valueName)) : key.GetValue(valueName).ToString()).Trim(), "]]></Value></RegistryKey>" });
                 }
             }
         }
@@ -484,13 +481,13 @@ namespace USB_Suite
                     foreach (byte b in bytes)
                     {
                         short number = Convert.ToInt16(b.ToString());
-                        hexValue = hexValue + number.ToString("X");
+                        hexValue = hexValue + number.ToString("X2");
                     }
                     this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", hexValue.Trim(), "]]></Value></RegistryKey>" });
                 }
                 else
                 {
-                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", key.GetValue(valueName).ToString().Trim(), "]]></Value></RegistryKey>" });
+                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", (key.GetValue(valueName) is string[] ? string.Join("\n", (string[]) key.GetValue(valueName)) : key.GetValue(valueName).ToString()).Trim(), "]]></Value></RegistryKey>" });
                 }
             }
         }

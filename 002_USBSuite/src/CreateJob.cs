@@ -917,9 +917,8 @@ namespace USB_Suite
 		}
 
 		/// <summary>
-		/// Builds the string reversed, adding a comma after every third digit, then reverses it
-		/// back. A length that is a multiple of 3 gets no comma, e.g. "1234" gives "1,234" but
-		/// "123456" stays the same.
+		/// Builds the string reversed, adding a comma after every third digit that has more digits
+		/// before it, then reverses it back, e.g. "1234" gives "1,234" and "123456" gives "123,456".
 		/// </summary>
 		protected string FormatString(string l_strInput)
 		{
@@ -934,7 +933,7 @@ namespace USB_Suite
 			while(i >= 0)
 			{
 				new1 = new1 + l_strInput[i];
-				if(digCount % 3 == 0 && l_strInput.Length %3 !=0)
+				if(digCount % 3 == 0 && i > 0)
 				{
 					set++;
 					new1 = new1 + ',';

@@ -443,6 +443,7 @@ namespace USB_Suite
 				sr.Close();
 				pathToUSB=pathToUSB.Substring(0,3);
 				USBDrive=pathToUSB;
+				OptionForm.USBDrive=pathToUSB;
 				refreshFreeSpaceIndicator();
 				Application.DoEvents();
 				decryptXMLFiles(pathToUSB+"USBSuite");

@@ -909,7 +909,7 @@ namespace USB_Suite
 			while(temp1>=0)
 			{
 				temp4 = temp4 + l_strInput[temp1];
-				if(((temp3 % 3)==0)&&((l_strInput.Length%3)!=0))
+				if(((temp3 % 3)==0)&&(temp1>0))
 				{
 					temp2++;
 					temp4 = temp4 + ',';
