@@ -73,14 +73,19 @@ namespace USBSuite.Tests
 			}
 		}
 
-		/// <summary>What the stand-ins of the host's programs were asked to do.</summary>
-		public string ProgramLog
+		/// <summary>
+		/// What the stand-ins of the host's programs were asked to do, once it holds the call
+		/// expected (they run on their own, so this waits up to five seconds for it).
+		/// </summary>
+		public string ProgramLog(string expected)
 		{
-			get
+			string log = Path.Combine(Pc, "host-programs.log"), text = "";
+			for (int i = 0; i < 100 && !text.Contains(expected); i++)
 			{
-				string log = Path.Combine(Pc, "host-programs.log");
-				return File.Exists(log) ? File.ReadAllText(log) : "";
+				System.Threading.Thread.Sleep(50);
+				text = File.Exists(log) ? File.ReadAllText(log) : "";
 			}
+			return text;
 		}
 
 		public string At(string path)
@@ -127,7 +132,9 @@ namespace USBSuite.Tests
 					if ((form.Modal || (which != null && which(form))) && handled.Add(form))
 					{
 						seen.Add(TextOf(form));
-						answer(form);
+						// Answered outside the tick, since Mono holds the timer while a tick runs.
+						Form dialog = form;
+						form.BeginInvoke((MethodInvoker)delegate { answer(dialog); });
 					}
 				}
 			};
