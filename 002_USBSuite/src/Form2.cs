@@ -72,7 +72,7 @@ namespace USB_Suite
 			// Form2
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.ClientSize = new System.Drawing.Size(400, 112);
+			this.ClientSize = new System.Drawing.Size(400, 124);
 			this.ControlBox = false;
 			this.Controls.Add(this.label1);
 			this.Controls.Add(this.button1);

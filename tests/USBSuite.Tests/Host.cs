@@ -134,7 +134,8 @@ namespace USBSuite.Tests
 						seen.Add(TextOf(form));
 						// Answered outside the tick, since Mono holds the timer while a tick runs.
 						Form dialog = form;
-						form.BeginInvoke((MethodInvoker)delegate { answer(dialog); });
+						// A dialog shown again afterwards (SYNC reuses its Form2) is answered again.
+						form.BeginInvoke((MethodInvoker)delegate { answer(dialog); handled.Remove(dialog); });
 					}
 				}
 			};
