@@ -54,6 +54,8 @@ namespace USBSuite.Tests
 			MDIParent.objCreateJob = null;
 			MDIParent.sync = null;
 			MDIParent.frm = null;
+			MDIParent.objOutlookPort = null;
+			MDIParent.objOutlookSync = null;
 		}
 
 		/// <summary>The folder the tests and the program were built into.</summary>
