@@ -31,7 +31,7 @@ namespace Microsoft.Office.Interop.Outlook
 	{
 		private NameSpace session;
 
-		public static string MailboxPath
+		internal static string MailboxPath
 		{
 			get
 			{
@@ -159,7 +159,6 @@ namespace Microsoft.Office.Interop.Outlook
 
 	public interface Folders : IEnumerable
 	{
-		int Count { get; }
 		MAPIFolder GetFirst();
 		MAPIFolder GetLast();
 		MAPIFolder Add(string name, object type);
@@ -176,7 +175,6 @@ namespace Microsoft.Office.Interop.Outlook
 			this.parent = parent;
 		}
 
-		public int Count { get { return list.Count; } }
 		public MAPIFolder GetFirst() { return list.Count > 0 ? (MAPIFolder)list[0] : null; }
 		public MAPIFolder GetLast() { return list.Count > 0 ? (MAPIFolder)list[list.Count - 1] : null; }
 		public IEnumerator GetEnumerator() { return list.GetEnumerator(); }
@@ -202,21 +200,18 @@ namespace Microsoft.Office.Interop.Outlook
 			this.folder = folder;
 		}
 
-		public int Count { get { return folder.element.SelectNodes("item").Count; } }
-
 		/// <summary>Mail comes as MailItem; the other items (contacts, appointments) as plain objects.</summary>
 		public IEnumerator GetEnumerator()
 		{
 			ArrayList items = new ArrayList();
 			foreach (XmlElement item in folder.element.SelectNodes("item"))
-				items.Add(item.GetAttribute("kind") == "Mail" ? new MailItemClass(item, folder) : (object)item.GetAttribute("subject"));
+				items.Add(item.GetAttribute("kind") == "Mail" ? new MailItemClass(item, folder) : (object)item);
 			return items.GetEnumerator();
 		}
 	}
 
 	public interface MailItem
 	{
-		string Subject { get; }
 		DateTime ReceivedTime { get; }
 		object Copy();
 		object Move(MAPIFolder destFldr);
@@ -232,8 +227,6 @@ namespace Microsoft.Office.Interop.Outlook
 			this.element = element;
 			this.folder = folder;
 		}
-
-		public string Subject { get { return element.GetAttribute("subject"); } }
 
 		public DateTime ReceivedTime
 		{

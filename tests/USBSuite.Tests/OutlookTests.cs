@@ -103,9 +103,6 @@ namespace USBSuite.Tests
 		public void BackupNowCopiesWhatWasChosenIntoANewBackupOnTheDrive()
 		{
 			frmOutlookPort port = OpenPort();
-			Ui.Answer(() => Ui.Click(port, "btnBackupNow_Click"), Ui.Buttons("No"));
-			Assert.False(File.Exists(Pst));
-
 			Ui.Field<NumericUpDown>(port, "NoOfDays").Value = 30;
 			Ui.Field<CheckBox>(port, "chkCalendar").Checked = true;
 			Ui.Field<CheckBox>(port, "chkContacts").Checked = true;
@@ -122,6 +119,12 @@ namespace USBSuite.Tests
 			Assert.True(port.IsDisposed);
 
 			port = OpenPort();
+			string backup = File.ReadAllText(Pst);
+			var seen = Ui.Answer(() => Ui.Click(port, "btnBackupNow_Click"), Ui.Buttons("No"));
+			Assert.StartsWith("This will delete your old USB Mail Backup.", seen.Single());
+			Assert.Equal(backup, File.ReadAllText(Pst));
+			Assert.False(port.IsDisposed);
+
 			Ui.Field<RadioButton>(port, "rBtnAll").Checked = true;
 			Ui.Field<CheckBox>(port, "chkCalendar").Checked = false;
 			Ui.Field<CheckBox>(port, "chkContacts").Checked = false;

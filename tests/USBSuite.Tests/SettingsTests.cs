@@ -87,6 +87,11 @@ namespace USBSuite.Tests
 				Assert.Equal("s3cret", Form1.USBpassword);
 				Assert.True(MDIParent.objVaultOptions.Visible);
 				Assert.False(MDIParent.f1.Visible);
+
+				// The Vault button again leaves the Vault for the home panel, without the password.
+				Ui.Click(parent, "pictureBox1_Click");
+				Assert.True(MDIParent.f1.Visible);
+				Assert.False(MDIParent.objVaultOptions.Visible);
 			}
 		}
 

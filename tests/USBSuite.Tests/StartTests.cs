@@ -50,6 +50,7 @@ namespace USBSuite.Tests
 				string onDrive = host.At("E:/USBSuite/usbjobs.xml"), besideProgram = Path.Combine(Application.StartupPath, "local.xml");
 				File.WriteAllText(host.At("plain.xml"), "<a>drive</a>");
 				rijndael.EncryptFile(host.At("plain.xml"), onDrive + ".cpt", "<file-encryption-key>");
+				File.WriteAllText(host.At("E:/USBSuite/other.xml.cpt"), "not encrypted with the program's key");
 				File.WriteAllText(host.At("plain.xml"), "<a>local</a>");
 				rijndael.EncryptFile(host.At("plain.xml"), besideProgram + ".cpt", "<file-encryption-key>");
 				Assert.NotEqual("<a>drive</a>", File.ReadAllText(onDrive + ".cpt"));
@@ -58,6 +59,9 @@ namespace USBSuite.Tests
 				Assert.Equal("<a>drive</a>", File.ReadAllText(onDrive));
 				Assert.Equal("<a>local</a>", File.ReadAllText(besideProgram));
 				Assert.False(File.Exists(onDrive + ".cpt"));
+				// A file that does not decrypt is left as it was.
+				Assert.True(File.Exists(host.At("E:/USBSuite/other.xml.cpt")));
+				Assert.False(File.Exists(host.At("E:/USBSuite/other.xml")));
 				File.Delete(besideProgram);
 
 				Form1.USBpassword = "secret";

@@ -160,6 +160,9 @@ namespace USBSuite.Tests
 			Assert.Equal("1 Folder(s) have been synched.", seen.Single());
 			Assert.Equal("changed", File.ReadAllText(OnDrive(folder, "a.txt")));
 			Assert.Equal("new", File.ReadAllText(OnDrive(folder, "sub/new.txt")));
+			// The PC's markers are never copied over the drive's own.
+			Assert.False(File.Exists(OnDrive(folder, "usbxml.xml")));
+			Assert.DoesNotContain("Folder is marked for SYNC", File.ReadAllText(OnDrive(folder, "Desktop.ini")));
 
 			SYNC sync = OpenSync("button2_Click");
 			sync.checkedNodes["/\\/elsewhere"] = "/elsewhere";
