@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Crypto;
 using USB_Suite;
@@ -16,6 +17,9 @@ namespace USBSuite.Tests
 			{
 				MDIParent parent = host.Start();
 				Assert.True(parent.Visible);
+				// The splash and the wait form are gone once the main window is up.
+				Assert.Null(MDIParent.lForm);
+				Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is About || f is lastForm);
 				Assert.Equal("E:\\", MDIParent.USBDrive);
 				Assert.Equal("E:\\", OptionForm.USBDrive);
 				Assert.True(MDIParent.panelHash.ContainsKey(MDIParent.f1));
