@@ -142,12 +142,7 @@ namespace MSOutlookHelper
 
 		private void TransferFolder(TreeNode node, MAPIFolder parent, ArrayList path, string skip)
 		{
-			MAPIFolder source = null;
-			foreach (MAPIFolder folder in parent.Folders)
-			{
-				if (folder.Name == node.Text)
-					source = folder;
-			}
+			MAPIFolder source = FindFolder(parent, node.Text);
 			if (source == null)
 				return;
 			bool inboxSent = path.Count == 0 && node.Text == skip;
@@ -178,16 +173,24 @@ namespace MSOutlookHelper
 		}
 
 		/// <summary>
-		/// The subfolder of that name, added when it is missing.
+		/// The subfolder of that name, or null when there is none.
 		/// </summary>
-		private MAPIFolder FolderIn(MAPIFolder parent, string name)
+		private MAPIFolder FindFolder(MAPIFolder parent, string name)
 		{
 			foreach (MAPIFolder folder in parent.Folders)
 			{
 				if (folder.Name == name)
 					return folder;
 			}
-			return parent.Folders.Add(name, null);
+			return null;
+		}
+
+		/// <summary>
+		/// The subfolder of that name, added when it is missing.
+		/// </summary>
+		private MAPIFolder FolderIn(MAPIFolder parent, string name)
+		{
+			return FindFolder(parent, name) ?? parent.Folders.Add(name, null);
 		}
 	}
 }

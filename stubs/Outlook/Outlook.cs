@@ -72,10 +72,11 @@ namespace Microsoft.Office.Interop.Outlook
 		public MAPIFolder GetDefaultFolder(OlDefaultFolders folderType)
 		{
 			string kind = folderType.ToString().Substring("olFolder".Length);
-			XmlNode node = ((MAPIFolder)stores.list[0]).element.SelectSingleNode(".//folder[@kind='" + kind + "']");
+			MAPIFolder mailbox = (MAPIFolder)stores.list[0];
+			XmlNode node = mailbox.element.SelectSingleNode(".//folder[@kind='" + kind + "']");
 			if (node == null)
 				throw new InvalidOperationException("The mailbox has no " + kind + " folder.");
-			return new MAPIFolder((XmlElement)node, ((MAPIFolder)stores.list[0]).file);
+			return new MAPIFolder((XmlElement)node, mailbox.file);
 		}
 
 		/// <summary>Opens the .pst at the path, making a new empty one there when it is missing.</summary>
