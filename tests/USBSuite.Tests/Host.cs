@@ -111,7 +111,12 @@ namespace USBSuite.Tests
 			File.Delete(config);
 			File.Delete(Path.Combine(Application.StartupPath, "path.txt"));
 			Environment.CurrentDirectory = Path.GetTempPath();
-			Directory.Delete(Pc, true);
+			// The host programs' stand-ins may still be writing their log, so the delete is retried.
+			for (int i = 0; ; i++)
+			{
+				try { Directory.Delete(Pc, true); break; }
+				catch (IOException) when (i < 50) { System.Threading.Thread.Sleep(100); }
+			}
 		}
 	}
 
