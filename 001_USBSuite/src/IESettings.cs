@@ -442,9 +442,18 @@ namespace USB_Suite
                 }
                 else
                 {
-                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", (key.GetValue(valueName) is string[] ? string.Join("\n", (string[]) key.GetValue(valueName)) : key.GetValue(valueName).ToString()).Trim(), "]]></Value></RegistryKey>" });
+                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", valueText(key.GetValue(valueName)).Trim(), "]]></Value></RegistryKey>" });
                 }
             }
+        }
+
+        /// <summary>
+        /// The text a value is exported as: a multi-string value one string a line.
+        /// </summary>
+        private static string valueText(object value)
+        {
+            string[] strings = value as string[];
+            return strings != null ? string.Join("\n", strings) : value.ToString();
         }
 
         /// <summary>
@@ -487,7 +496,7 @@ namespace USB_Suite
                 }
                 else
                 {
-                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", (key.GetValue(valueName) is string[] ? string.Join("\n", (string[]) key.GetValue(valueName)) : key.GetValue(valueName).ToString()).Trim(), "]]></Value></RegistryKey>" });
+                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", valueText(key.GetValue(valueName)).Trim(), "]]></Value></RegistryKey>" });
                 }
             }
         }
