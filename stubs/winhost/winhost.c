@@ -2,7 +2,9 @@
  * Stand-in for the Windows host (not Windows itself): a library preloaded into USBSuite.exe
  * under Mono. It gives Windows path semantics to the file calls Mono makes, turning each "\"
  * of a path into "/" (a folder named like a drive, such as "E:", stands for the drive "E:\"),
- * and lets mkdir create missing parents as Windows' path walk allows. It also exports the
+ * and lets mkdir create missing parents as Windows' path walk allows. The PC's drives are the
+ * folders named like drives in the working directory, the PC's folder: Mono lists its logical
+ * drives from /proc/self/mountinfo, so that read is answered with their roots. It also exports the
  * functions that USB_Suite.Win32 imports: GetDiskFreeSpaceEx is computed from the file system
  * under the path given; RegisterDeviceNotification, UnregisterDeviceNotification and
  * GetLastError are plain stand-ins, as this machine has no device to report.
@@ -13,12 +15,15 @@
 #include <fcntl.h>
 #include <stdarg.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/mman.h>
 #include <sys/stat.h>
 #include <sys/statvfs.h>
 #include <sys/time.h>
 #include <sys/types.h>
+#include <unistd.h>
 #include <dirent.h>
 #include <utime.h>
 
@@ -45,7 +50,21 @@ static int make_parents(const char *path, mode_t mode)
 
 int mkdir(const char *p, mode_t m) { char b[4096]; FIX(p, b); return make_parents(p_, m); }
 
+/* A mount table listing the root "X:\" of each folder "X:" in the working directory, in order. */
+static int drives(void)
+{
+    int fd = memfd_create("mountinfo", MFD_CLOEXEC);
+    char name[3] = "A:";
+    struct stat s;
+    for (; name[0] <= 'Z'; name[0]++)
+        if (stat(name, &s) == 0 && S_ISDIR(s.st_mode))
+            dprintf(fd, "%d 0 8:%d / %s\\134 rw - ntfs /dev/sd%c1 rw\n", name[0], name[0], name, name[0] - 'A' + 'a');
+    lseek(fd, 0, SEEK_SET);
+    return fd;
+}
+
 #define OPEN(name) int name(const char *p, int f, ...) { \
+    if (!strcmp(p, "/proc/self/mountinfo")) return drives(); \
     char b[4096]; FIX(p, b); REAL(name); \
     mode_t m = 0; if (f & (O_CREAT | O_TMPFILE)) { va_list a; va_start(a, f); m = va_arg(a, mode_t); va_end(a); } \
     return real(p_, f, m); }

@@ -12,9 +12,9 @@ namespace USBSuite.Tests
 {
 	/// <summary>
 	/// A PC with its USB drive for one test, laid out as zLaunch lays them: the working directory
-	/// stands for the PC and its folder "E:" for the drive E:\. The program's folder is the test
-	/// host's (Application.StartupPath): it gets the program's config and path.txt naming the drive,
-	/// both removed at the end.
+	/// stands for the PC, its folder "C:" for the PC's drive C:\ and "E:" for the USB drive E:\.
+	/// The program's folder is the test host's (Application.StartupPath): it gets the program's
+	/// config and path.txt naming the drive, both removed at the end.
 	/// </summary>
 	public class Host : IDisposable
 	{
@@ -27,6 +27,7 @@ namespace USBSuite.Tests
 			Pc = Path.Combine(Path.GetTempPath(), "usbsuite-" + Guid.NewGuid().ToString("N"));
 			Drive = Path.Combine(Pc, "E:");
 			Directory.CreateDirectory(Path.Combine(Drive, "USBSuite"));
+			Directory.CreateDirectory(Path.Combine(Pc, "C:"));
 			Environment.CurrentDirectory = Pc;
 			string windir = Path.Combine(Pc, "Windows"), programFiles = Path.Combine(Pc, "Program Files");
 			Environment.SetEnvironmentVariable("windir", windir);

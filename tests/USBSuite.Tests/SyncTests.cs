@@ -9,14 +9,15 @@ using Xunit;
 namespace USBSuite.Tests
 {
 	/// <summary>
-	/// Sync jobs between the PC and the drive. On this host the folders that CreateJob's tree
-	/// resolves are those directly under "/": each test makes its own there and removes them.
+	/// Sync jobs between the PC's drive C:\ and the USB drive, their folders ticked in the trees
+	/// that the program builds. Mono joins a listed folder's name to its parent's path with "/",
+	/// so the trees name the folder "docs" of C:\ "/docs", and its job path is "C:\/docs".
 	/// </summary>
 	public class SyncTests : IDisposable
 	{
 		private readonly Host host = new Host();
-		private readonly List<string> folders = new List<string>();
 		private readonly MDIParent parent;
+		private int made;
 
 		public SyncTests()
 		{
@@ -26,30 +27,44 @@ namespace USBSuite.Tests
 		public void Dispose()
 		{
 			host.Dispose();
-			foreach (string folder in folders)
-				Directory.Delete(folder, true);
 		}
 
-		/// <summary>A PC folder directly under "/" with a file and a subfolder holding another.</summary>
+		/// <summary>A folder on C:\ with a file and a subfolder holding another.</summary>
 		private string PcFolder()
 		{
-			string folder = "/usbsuite-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-			folders.Add(folder);
-			Directory.CreateDirectory(folder + "/sub");
-			File.WriteAllText(folder + "/a.txt", "pc");
-			File.WriteAllText(folder + "/sub/b.txt", "pc sub");
+			string folder = "folder" + ++made;
+			Directory.CreateDirectory(OnPc(folder, "sub"));
+			File.WriteAllText(OnPc(folder, "a.txt"), "pc");
+			File.WriteAllText(OnPc(folder, "sub/b.txt"), "pc sub");
 			return folder;
 		}
 
-		/// <summary>The folder's job key, as the tree names it: "My Computer\" and "/" taken off.</summary>
+		/// <summary>The folder's job path, as the tree names it.</summary>
 		private static string Key(string folder)
 		{
-			return "/\\" + folder;
+			return "C:\\/" + folder;
+		}
+
+		private string OnPc(string folder, string file)
+		{
+			return host.At("C:/" + folder + "/" + file);
 		}
 
 		private string OnDrive(string folder, string file)
 		{
-			return host.At("E:/" + folder.TrimStart('/') + "/" + file);
+			return host.At("E:/" + folder + "/" + file);
+		}
+
+		/// <summary>The node of a folder on C:\ ("folder1", "folder1/sub", or "" for C:\\ itself) in a form's tree, expanded to it.</summary>
+		private static TreeNode PcNode(Form form, string folder)
+		{
+			TreeNode node = Ui.Field<TreeView>(form, "m_tvFolderView").Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "C:\\");
+			foreach (string name in folder.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				node.Expand();
+				node = node.Nodes.Cast<TreeNode>().First(n => n.Text == "/" + name);
+			}
+			return node;
 		}
 
 		/// <summary>Opens the SYNC panel from the main window's second button.</summary>
@@ -66,17 +81,11 @@ namespace USBSuite.Tests
 			return MDIParent.objCreateJob;
 		}
 
-		private static TreeNode Node(CreateJob job, string text)
-		{
-			TreeView tree = Ui.Field<TreeView>(job, "m_tvFolderView");
-			return tree.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == text);
-		}
-
 		private List<string> CreateJobs(params string[] pcFolders)
 		{
 			CreateJob job = OpenCreateJob();
 			foreach (string folder in pcFolders)
-				Node(job, folder).Checked = true;
+				PcNode(job, folder).Checked = true;
 			return Ui.Answer(() => Ui.Click(job, "button1_Click"), Ui.Buttons("OK"));
 		}
 
@@ -92,9 +101,7 @@ namespace USBSuite.Tests
 		private List<string> SyncPcToDrive(string folder, params string[] answers)
 		{
 			SYNC sync = OpenSync("button2_Click");
-			// The PC tree matches folders to drives by their first three characters, which "/"
-			// never gives, so the job is ticked as the tree would tick it.
-			sync.checkedNodes[Key(folder)] = folder;
+			Assert.True(PcNode(sync, folder).Checked);
 			return Ui.Answer(() => Ui.Click(sync, "button3_Click"), Ui.Buttons(answers));
 		}
 
@@ -108,9 +115,9 @@ namespace USBSuite.Tests
 			{
 				Assert.Equal("pc", File.ReadAllText(OnDrive(folder, "a.txt")));
 				Assert.Equal("pc sub", File.ReadAllText(OnDrive(folder, "sub/b.txt")));
-				Assert.True(File.Exists(folder + "/Desktop.ini"));
+				Assert.True(File.Exists(OnPc(folder, "Desktop.ini")));
 				Assert.True(File.Exists(OnDrive(folder, "Desktop.ini")));
-				string key = System.Xml.Linq.XDocument.Load(folder + "/usbxml.xml").Descendants("FolderKey").Single().Value;
+				string key = System.Xml.Linq.XDocument.Load(OnPc(folder, "usbxml.xml")).Descendants("FolderKey").Single().Value;
 				string drive = File.ReadAllText(host.At("E:/usbxml.xml"));
 				Assert.Contains("<FolderKey>" + key + "</FolderKey>", drive);
 				Assert.Contains("<HDDfolder>" + Key(folder) + "</HDDfolder>", drive);
@@ -126,8 +133,8 @@ namespace USBSuite.Tests
 		public void CreateJobRefusesADriveRootAndCancelReturnsToTheSyncPanel()
 		{
 			CreateJob job = OpenCreateJob();
-			TreeNode root = new TreeNode("C:\\");
-			Ui.Field<TreeView>(job, "m_tvFolderView").Nodes[0].Nodes.Add(root);
+			TreeNode root = PcNode(job, "");
+			Assert.Equal(new[] { "C:\\", "E:\\" }, root.Parent.Nodes.Cast<TreeNode>().Select(n => n.Text));
 			var seen = Ui.Answer(() => root.Checked = true, Ui.Buttons("OK"));
 			Assert.Equal("You cannot SYNC an entire Hard disk!", seen.Single());
 			Assert.False(root.Checked);
@@ -153,9 +160,9 @@ namespace USBSuite.Tests
 		{
 			string folder = PcFolder();
 			CreateJobs(folder);
-			File.WriteAllText(folder + "/a.txt", "changed");
-			File.SetLastWriteTime(folder + "/a.txt", DateTime.Now.AddMinutes(1));
-			File.WriteAllText(folder + "/sub/new.txt", "new");
+			File.WriteAllText(OnPc(folder, "a.txt"), "changed");
+			File.SetLastWriteTime(OnPc(folder, "a.txt"), DateTime.Now.AddMinutes(1));
+			File.WriteAllText(OnPc(folder, "sub/new.txt"), "new");
 			var seen = SyncPcToDrive(folder, "OK");
 			Assert.Equal("1 Folder(s) have been synched.", seen.Single());
 			Assert.Equal("changed", File.ReadAllText(OnDrive(folder, "a.txt")));
@@ -164,11 +171,14 @@ namespace USBSuite.Tests
 			Assert.False(File.Exists(OnDrive(folder, "usbxml.xml")));
 			Assert.DoesNotContain("Folder is marked for SYNC", File.ReadAllText(OnDrive(folder, "Desktop.ini")));
 
+			// A folder above a job is listed too; ticked, it is skipped, as it is no job itself.
+			string above = PcFolder();
+			CreateJobs(above + "/sub");
 			SYNC sync = OpenSync("button2_Click");
-			sync.checkedNodes["/\\/elsewhere"] = "/elsewhere";
+			PcNode(sync, above).Checked = true;
 			seen = Ui.Answer(() => Ui.Click(sync, "button3_Click"), Ui.Buttons("OK"));
-			Assert.StartsWith("Skipping /\\/elsewhere because it is not marked for SYNC.", seen[0]);
-			Assert.Equal("0 Folder(s) have been synched.", seen[1]);
+			Assert.StartsWith("Skipping " + Key(above) + " because it is not marked for SYNC.", seen[0]);
+			Assert.Equal("2 Folder(s) have been synched.", seen[1]);
 		}
 
 		[Fact]
@@ -176,7 +186,7 @@ namespace USBSuite.Tests
 		{
 			string folder = PcFolder();
 			CreateJobs(folder);
-			File.WriteAllText(folder + "/sub/b.txt", "pc 2");
+			File.WriteAllText(OnPc(folder, "sub/b.txt"), "pc 2");
 			Action newerOnDrive = delegate
 			{
 				foreach (string file in new[] { "a.txt", "sub/b.txt" })
@@ -217,10 +227,10 @@ namespace USBSuite.Tests
 			File.WriteAllText(OnDrive(folder, "sub/b.txt"), "from drive");
 			File.SetLastWriteTime(OnDrive(folder, "sub/b.txt"), DateTime.Now.AddMinutes(1));
 			SYNC sync = OpenSync("button1_Click");
-			Assert.True(sync.checkedNodes.ContainsKey("E:\\" + folder));
+			Assert.True(sync.checkedNodes.ContainsKey("E:\\/" + folder));
 			var seen = Ui.Answer(() => Ui.Click(sync, "button3_Click"), Ui.Buttons("OK"));
 			Assert.Equal("1 Folder(s) have been synched.", seen.Single());
-			Assert.Equal("from drive", File.ReadAllText(folder + "/sub/b.txt"));
+			Assert.Equal("from drive", File.ReadAllText(OnPc(folder, "sub/b.txt")));
 		}
 
 		[Fact]
@@ -231,12 +241,13 @@ namespace USBSuite.Tests
 			foreach (string folder in new[] { kept, deleted })
 			{
 				SYNC sync = OpenSync("button2_Click");
-				sync.checkedNodes[Key(folder)] = folder;
+				if (folder == kept)
+					PcNode(sync, deleted).Checked = false;
 				var seen = Ui.Answer(() => Ui.Click(sync, "button4_Click"), Ui.Buttons(folder == kept ? "No" : "Yes", "OK"));
 				Assert.StartsWith("Do you wish to delete the corresponding", seen[0]);
 				Assert.Equal("Folders are unSynchronized.", seen[1]);
-				Assert.False(File.Exists(folder + "/usbxml.xml"));
-				Assert.False(File.Exists(folder + "/Desktop.ini"));
+				Assert.False(File.Exists(OnPc(folder, "usbxml.xml")));
+				Assert.False(File.Exists(OnPc(folder, "Desktop.ini")));
 				Assert.DoesNotContain(Key(folder), File.ReadAllText(host.At("E:/usbxml.xml")));
 			}
 			Assert.True(File.Exists(OnDrive(kept, "a.txt")));
@@ -260,7 +271,7 @@ namespace USBSuite.Tests
 
 			var seen = Ui.Answer(() => host.Start(), Ui.Buttons("OK"));
 			Assert.Equal("1 Folder(s) have been synched.", seen.Single());
-			Assert.Equal("from drive", File.ReadAllText(folder + "/a.txt"));
+			Assert.Equal("from drive", File.ReadAllText(OnPc(folder, "a.txt")));
 		}
 
 		[Fact]
