@@ -5,6 +5,7 @@ namespace USB_Suite
     using System;
     using System.Collections;
     using System.IO;
+    using System.Security;
     using System.Xml;
 
     public class IESettings
@@ -17,7 +18,17 @@ namespace USB_Suite
 
         public void UnZipFiles(string strTempPath)
         {
-            // The current favorites are removed first so the restore replaces them rather than
+            // The archive is tested first, so a missing, unreadable or corrupt one throws before
+            // anything is deleted.
+            using (ZipFile archive = new ZipFile(strTempPath))
+            {
+                archive.Password = "<zip-password>";
+                if (!archive.TestArchive(true))
+                {
+                    throw new ZipException(strTempPath + " is corrupt.");
+                }
+            }
+            // The current favorites are removed next so the restore replaces them rather than
             // merging; files that cannot be deleted stay, but a failing directory delete throws
             // out of the method.
             string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
@@ -106,7 +117,7 @@ namespace USB_Suite
             string[] directories = Directory.GetDirectories(folderPath);
             string[] files = Directory.GetFiles(folderPath);
             // History is staged in C:\History, copying files at most two folder levels deep,
-            // before zipping.
+            // before zipping; the staging folder is removed afterwards.
             Directory.CreateDirectory("C:\\History");
             foreach (string file in files)
             {
@@ -164,6 +175,7 @@ namespace USB_Suite
             }
             stream.Finish();
             stream.Close();
+            Directory.Delete(strRootDirectory, true);
         }
 
         public void ZipFavorites(string zipDestination)
@@ -384,6 +396,7 @@ namespace USB_Suite
                     // CreateSubKey above opens the key writable, which SetValue needs; a failure
                     // here drops only this value.
                     subKey.SetValue(name, value);
+                    subKey.Close();
                 }
                 catch (Exception)
                 {
@@ -437,14 +450,15 @@ namespace USB_Suite
                         hexValue = hexValue + number.ToString("X2");
                     }
                     // The value sits in CDATA so characters such as < and & need no escaping;
-                    // Path, ValueName and ValueType are written unescaped.
-                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", hexValue.Trim(), "]]></Value></RegistryKey>" });
+                    // Path and ValueName are escaped, and ValueType is a type name.
+                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", SecurityElement.Escape(key.Name), "</Path><ValueName>", SecurityElement.Escape(valueName), "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", hexValue.Trim(), "]]></Value></RegistryKey>" });
                 }
                 else
                 {
-                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", valueText(key.GetValue(valueName)).Trim(), "]]></Value></RegistryKey>" });
+                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", SecurityElement.Escape(key.Name), "</Path><ValueName>", SecurityElement.Escape(valueName), "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", valueText(key.GetValue(valueName)).Trim(), "]]></Value></RegistryKey>" });
                 }
             }
+            key.Close();
         }
 
         /// <summary>
@@ -492,13 +506,14 @@ namespace USB_Suite
                         short number = Convert.ToInt16(b.ToString());
                         hexValue = hexValue + number.ToString("X2");
                     }
-                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", hexValue.Trim(), "]]></Value></RegistryKey>" });
+                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", SecurityElement.Escape(key.Name), "</Path><ValueName>", SecurityElement.Escape(valueName), "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", hexValue.Trim(), "]]></Value></RegistryKey>" });
                 }
                 else
                 {
-                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", key.Name, "</Path><ValueName>", valueName, "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", valueText(key.GetValue(valueName)).Trim(), "]]></Value></RegistryKey>" });
+                    this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", SecurityElement.Escape(key.Name), "</Path><ValueName>", SecurityElement.Escape(valueName), "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", valueText(key.GetValue(valueName)).Trim(), "]]></Value></RegistryKey>" });
                 }
             }
+            key.Close();
         }
     }
 }
