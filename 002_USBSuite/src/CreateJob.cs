@@ -712,9 +712,15 @@ namespace USB_Suite
 				}
 
 				XmlTextWriter xTemp=new XmlTextWriter(OptionForm.USBDrive+"usbxml.xml",null); 
-				xTemp.Formatting=Formatting.Indented;
-				mainXmlDoc.WriteContentTo(xTemp); 
-				xTemp.Close(); 
+				try
+				{
+					xTemp.Formatting=Formatting.Indented;
+					mainXmlDoc.WriteContentTo(xTemp); 
+				}
+				finally
+				{
+					xTemp.Close(); 
+				}
 							
 				mainXML.Attributes |= FileAttributes.ReadOnly;
 				mainXML.Attributes |= FileAttributes.Hidden;
@@ -854,10 +860,10 @@ namespace USB_Suite
 				{
 					itemName = (string)f;
 					itemName.ToUpper();
-					if(!itemName.Equals("PAGEFILE.SYS"))
+					if(!GetNameFromPath(itemName).ToUpper().Equals("PAGEFILE.SYS"))
 					{
 						DateTime oDateCreated = File.GetCreationTime(f);
-						DateTime oDateModified = File.GetLastAccessTime(f);
+						DateTime oDateModified = File.GetLastWriteTime(f);
 						FileInfo tempFile=new FileInfo(f);
 						l_llFileLen = tempFile.Length;
 						itemName = GetNameFromPath(itemName);
@@ -890,7 +896,9 @@ namespace USB_Suite
 				return;
 			}
 			catch(Exception e)
-			{}
+			{
+				MessageBox.Show(e.Message,"Windows Explorer - Error",MessageBoxButtons.OK,MessageBoxIcon.Stop);
+			}
 		}
 		/// <summary>
 		/// Counts whole 1024-byte blocks by subtraction, e.g. 3000 gives "2 KB"; 1024 or less is
@@ -954,6 +962,7 @@ namespace USB_Suite
 		private void m_tvFolderView_AfterCheck(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
 			string tempPath=e.Node.FullPath;
+			if(tempPath == "My Computer")return;
 			// Removes "My Computer\" (12 characters), so "My Computer\C:\\Data" becomes "C:\Data"
 			// after the separator fix.
 			tempPath=tempPath.Substring(12,tempPath.Length-12);
@@ -973,7 +982,7 @@ namespace USB_Suite
 				}
 				catch(Exception ex)
 				{
-					checkedNodes.Add(tempPath,e.Node.Text);
+					checkedNodes[tempPath]=e.Node.Text;
 				}
 			}
 			else
@@ -1003,10 +1012,12 @@ namespace USB_Suite
 		private void CreateJob_VisibleChanged(object sender, System.EventArgs e)
 		{
 			// Each time the form becomes focusable again the maps are read and the tree rebuilt so
-			// synced folders show their icon.
+			// synced folders show their icon; the rebuilt tree has nothing ticked, so neither has
+			// the table.
 			Form sen = (Form)sender;
 			if(sen.CanFocus)
 			{
+				checkedNodes.Clear();
 				readUSBXML(1);
 				PopulateTreeView();
 			}

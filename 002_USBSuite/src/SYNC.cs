@@ -587,7 +587,7 @@ namespace USB_Suite
 						{
 							try
 							{
-								pathNodeMap.Add(strSubFPath, tn);
+								pathNodeMap.Add(strSubFPath, tnNode);
 							}
 							catch{}
 						}
@@ -821,7 +821,7 @@ namespace USB_Suite
 				{
 					strName = strTemp;
 					strName.ToUpper() ;
-					if(strName.Equals("PAGEFILE.SYS")==true)
+					if(GetNameFromPath(strName).ToUpper().Equals("PAGEFILE.SYS")==true)
 					{
 						strArrSubItems[0]= "unknown";
 						strArrSubItems[1]= "unknown";
@@ -831,7 +831,7 @@ namespace USB_Suite
 					else
 					{	
 						DateTime dtCreationTime = File.GetCreationTime(strTemp);
-						DateTime dtLastAccess = File.GetLastAccessTime(strTemp);
+						DateTime dtLastWrite = File.GetLastWriteTime(strTemp);
 		                FileInfo tempFI = new FileInfo(strTemp);
 		                lFileSize = tempFI.Length;
 						strName = GetNameFromPath(strName);
@@ -839,8 +839,8 @@ namespace USB_Suite
 						strArrSubItems[1] = ConvertFileLenToKB(lFileSize);
 						strArrSubItems[2] = dtCreationTime.Day.ToString() + "/" + dtCreationTime.Month.ToString() + "/" + dtCreationTime.Year.ToString() + 
 							" " + dtCreationTime.Hour.ToString() + ":" + dtCreationTime.Minute.ToString() + ":" + dtCreationTime.Second.ToString() ;
-						strArrSubItems[3] = dtLastAccess.Day.ToString() + "/" + dtLastAccess.Month.ToString() + "/" + dtLastAccess.Year.ToString() +
-							" " + dtLastAccess.Hour.ToString() + ":" + dtLastAccess.Minute.ToString() + ":" + dtLastAccess.Second.ToString() ;
+						strArrSubItems[3] = dtLastWrite.Day.ToString() + "/" + dtLastWrite.Month.ToString() + "/" + dtLastWrite.Year.ToString() +
+							" " + dtLastWrite.Hour.ToString() + ":" + dtLastWrite.Minute.ToString() + ":" + dtLastWrite.Second.ToString() ;
 
 					}
 					ListViewItem lvItem = new ListViewItem(strArrSubItems, 0);
@@ -858,8 +858,10 @@ namespace USB_Suite
 				MessageBox.Show(strMsg, @"Windows Explorer - Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				m_tvFolderView.Parent.Focus();
 			}
-			catch(Exception )
-			{}	
+			catch(Exception ex)
+			{
+				MessageBox.Show(ex.Message, @"Windows Explorer - Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}	
       	}
 
 		
@@ -989,7 +991,8 @@ namespace USB_Suite
 						Application.DoEvents();
 						if(fileX_dest.Exists)
 						{
-							if(this.selectedOption != NOTOALL)
+							// No to all skips only the files whose copy on the target is newer.
+							if(this.selectedOption != NOTOALL || isTargetFileNew(fileX_dest.LastWriteTime, fileX_source.LastWriteTime) == "COPY")
 							{
 								string isNew = isTargetFileNew(fileX_dest.LastWriteTime, fileX_source.LastWriteTime);
 								if(isNew == "YES")
@@ -1345,8 +1348,9 @@ namespace USB_Suite
 					tempFI.Attributes |=  FileAttributes.Hidden;
 					tempFI.Attributes |=  FileAttributes.System;
 				}
-				catch(Exception)
+				catch(Exception ex)
 				{
+					MessageBox.Show(ex.Message);
 				}		
 				if(progressBar1.Value + progressBar1.Step < 100)
 				{
@@ -1394,10 +1398,9 @@ namespace USB_Suite
 			XmlDocument xd = new XmlDocument() ;	
 			xd.XmlResolver = null;
 
-			xd.Load(xmlPath);
-			
 			try
 			{
+				xd.Load(xmlPath);
 				
 
 				XmlNodeList nodeList = xd.GetElementsByTagName("machine");

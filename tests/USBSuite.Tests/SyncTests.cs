@@ -139,11 +139,45 @@ namespace USBSuite.Tests
 			Assert.Equal("You cannot SYNC an entire Hard disk!", seen.Single());
 			Assert.False(root.Checked);
 			Assert.Empty(job.checkedNodes);
+			root.Parent.Checked = true;
+			Assert.Empty(job.checkedNodes);
 
 			Ui.Click(job, "button2_Click");
 			Assert.True(job.IsDisposed);
 			Assert.True(MDIParent.frm.Visible);
 			Assert.False(MDIParent.panelHash.ContainsKey(job));
+		}
+
+		[Fact]
+		public void CreateJobShownAgainMakesJobsOnlyForTheFoldersTickedSince()
+		{
+			string first = PcFolder(), second = PcFolder();
+			CreateJob job = OpenCreateJob();
+			PcNode(job, first).Checked = true;
+			job.Hide();
+			job.Show();
+			Assert.False(PcNode(job, first).Checked);
+			PcNode(job, second).Checked = true;
+			var seen = Ui.Answer(() => Ui.Click(job, "button1_Click"), Ui.Buttons("OK"));
+			Assert.EndsWith("1 Synch job(s) created.", seen.Single());
+			Assert.False(File.Exists(OnPc(first, "usbxml.xml")));
+		}
+
+		[Fact]
+		public void SyncTreeNestsEachJobUnderItsOwnFolders()
+		{
+			// Jobs recorded with Windows paths, as Create Job records them on Windows.
+			string jobs = "";
+			foreach (string job in new[] { "a\\one", "a\\two", "b\\one", "b\\two", "c\\one", "c\\two" })
+			{
+				Directory.CreateDirectory(host.At("C:/" + job.Replace('\\', '/')));
+				jobs += "<machine name=\"" + Environment.MachineName + "\"><HDDfolder>C:\\" + job + "</HDDfolder><USBfolder>E:\\" + job + "</USBfolder><FolderKey>1</FolderKey></machine>";
+			}
+			File.WriteAllText(host.At("E:/usbxml.xml"), "<xsync>" + jobs + "</xsync>");
+			TreeNode drive = PcNode(OpenSync("button2_Click"), "");
+			Assert.Equal(new[] { "a", "b", "c" }, drive.Nodes.Cast<TreeNode>().Select(n => n.Text));
+			foreach (TreeNode folder in drive.Nodes)
+				Assert.Equal(new[] { "one", "two" }, folder.Nodes.Cast<TreeNode>().Select(n => n.Text));
 		}
 
 		[Fact]
@@ -207,10 +241,15 @@ namespace USBSuite.Tests
 			Assert.Equal(1, new[] { "a.txt", "sub/b.txt" }.Count(f => File.ReadAllText(OnDrive(folder, f)) != "drive"));
 
 			newerOnDrive();
+			// No to all still lets a file newer on the PC through.
+			File.WriteAllText(OnPc(folder, "sub/c.txt"), "pc");
+			File.WriteAllText(OnDrive(folder, "sub/c.txt"), "old");
+			File.SetLastWriteTime(OnDrive(folder, "sub/c.txt"), DateTime.Now.AddHours(-1));
 			seen = SyncPcToDrive(folder, "No to all", "OK");
 			Assert.Equal(2, seen.Count);
 			Assert.Equal("drive", File.ReadAllText(OnDrive(folder, "a.txt")));
 			Assert.Equal("drive", File.ReadAllText(OnDrive(folder, "sub/b.txt")));
+			Assert.Equal("pc", File.ReadAllText(OnDrive(folder, "sub/c.txt")));
 
 			seen = SyncPcToDrive(folder, "Yes to all", "OK");
 			Assert.Equal(2, seen.Count);
@@ -253,6 +292,19 @@ namespace USBSuite.Tests
 			Assert.True(File.Exists(OnDrive(kept, "a.txt")));
 			Assert.False(File.Exists(OnDrive(kept, "Desktop.ini")));
 			Assert.False(Directory.Exists(OnDrive(deleted, "")));
+		}
+
+		[Fact]
+		public void UnsyncOfAJobWithoutItsMarkerDropsItFromTheDrive()
+		{
+			string folder = PcFolder();
+			CreateJobs(folder);
+			File.SetAttributes(OnPc(folder, "usbxml.xml"), FileAttributes.Normal);
+			File.Delete(OnPc(folder, "usbxml.xml"));
+			SYNC sync = OpenSync("button2_Click");
+			var seen = Ui.Answer(() => Ui.Click(sync, "button4_Click"), Ui.Buttons("No", "OK"));
+			Assert.Equal("Folders are unSynchronized.", seen[1]);
+			Assert.DoesNotContain(Key(folder), File.ReadAllText(host.At("E:/usbxml.xml")));
 		}
 
 		[Fact]
