@@ -495,25 +495,40 @@ namespace USB_Suite
 
 					}
 
-					if(chkCalendar.Checked && l_flgErrorFlag==false)
+					try
 					{
-						l_lastForm.label1.Text = "\n Transferring Calendar...";
-						Application.DoEvents();
+						if(chkCalendar.Checked && l_flgErrorFlag==false)
+						{
+							l_lastForm.label1.Text = "\n Transferring Calendar...";
+							Application.DoEvents();
 
-						msOutlookHelper.TransferCalender();
-						l_lastForm.label1.Text += "\n Calendar Transfer Complete.";
-						Application.DoEvents();
+							msOutlookHelper.TransferCalender();
+							l_lastForm.label1.Text += "\n Calendar Transfer Complete.";
+							Application.DoEvents();
 
+						}
+						if(chkContacts.Checked && l_flgErrorFlag==false)
+						{
+							l_lastForm.label1.Text = "\n Transferring Contacts...";
+							Application.DoEvents();
+
+							msOutlookHelper.TransferContacts();
+							l_lastForm.label1.Text += "\n Contact Transfer Complete.";
+							Application.DoEvents();
+
+						}
 					}
-					if(chkContacts.Checked && l_flgErrorFlag==false)
+					catch (IOException)
 					{
-						l_lastForm.label1.Text = "\n Transferring Contacts...";
-						Application.DoEvents();
-
-						msOutlookHelper.TransferContacts();
-						l_lastForm.label1.Text += "\n Contact Transfer Complete.";
-						Application.DoEvents();
-
+						MessageBox.Show("Error Occured. Could not find the USB File. Please make "+
+							"sure that the USB drive is attached and is not full.",
+							"USBSuite - Port USB");
+						l_flgErrorFlag=true;
+					}
+					catch(Exception)
+					{
+						MessageBox.Show("Unknown Error Occured.", "USBSuite - Port USB");
+						l_flgErrorFlag=true;
 					}
 					if(l_flgErrorFlag==false)
 					{

@@ -135,6 +135,18 @@ namespace USBSuite.Tests
 		}
 
 		[Fact]
+		public void BackupNowReportsAFailedCalendarTransferAndClosesItsProgress()
+		{
+			File.WriteAllText(mailbox, File.ReadAllText(mailbox).Replace(" kind=\"Calendar\"", ""));
+			frmOutlookPort port = OpenPort();
+			Ui.Field<CheckBox>(port, "chkCalendar").Checked = true;
+			var seen = Ui.Answer(() => Ui.Click(port, "btnBackupNow_Click"), Ui.Buttons("Yes", "OK"));
+			Assert.Equal("Unknown Error Occured.", seen[1]);
+			Assert.Empty(Application.OpenForms.OfType<lastForm>());
+			Assert.True(port.IsDisposed);
+		}
+
+		[Fact]
 		public void LaunchOpensTheBackupAndSyncOpensItsPanel()
 		{
 			frmOutlookMain main = OpenOutlook(host.Start());
