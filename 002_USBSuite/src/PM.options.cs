@@ -136,6 +136,12 @@ namespace USB_Suite
 
         private void button1_Click(object sender, EventArgs e)
         {
+            // The previous profiles panel is closed and leaves panelHash, so that only one stays.
+            if (MDIParent.pc != null)
+            {
+                MDIParent.panelHash.Remove(MDIParent.pc);
+                MDIParent.pc.Close();
+            }
             MDIParent.pc = new profileCreator();
             MDIParent.pc.MdiParent = this.MdiParent;
             MDIParent.pc.Show();
