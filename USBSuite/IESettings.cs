@@ -16,16 +16,16 @@ namespace USB_Suite
         {
         }
 
-        public void UnZipFiles(string strTempPath)
+        public void UnZipFiles(string zipPath)
         {
             // The archive is tested first, so a missing, unreadable or corrupt one throws before
             // anything is deleted.
-            using (ZipFile archive = new ZipFile(strTempPath))
+            using (ZipFile archive = new ZipFile(zipPath))
             {
                 archive.Password = "<zip-password>";
                 if (!archive.TestArchive(true))
                 {
-                    throw new ZipException(strTempPath + " is corrupt.");
+                    throw new ZipException(zipPath + " is corrupt.");
                 }
             }
             // The current favorites are removed next so the restore replaces them rather than
@@ -49,7 +49,7 @@ namespace USB_Suite
             // Favorites' parent folder is the extraction root, because archive entries begin with
             // the Favorites folder name, as produced by ZipFavorites.
             string path = folderPath.Substring(0, folderPath.LastIndexOf(@"\"));
-            ZipInputStream stream = new ZipInputStream(File.OpenRead(strTempPath));
+            ZipInputStream stream = new ZipInputStream(File.OpenRead(zipPath));
             stream.Password = "<zip-password>";
             while (true)
             {
@@ -126,24 +126,22 @@ namespace USB_Suite
             }
             foreach (string directory in directories)
             {
-                string path = directory.Substring(directory.LastIndexOf(@"\") + 1, (directory.Length - directory.LastIndexOf(@"\")) - 1);
-                Directory.CreateDirectory("c:\\History\\" + path);
+                string dirName = directory.Substring(directory.LastIndexOf(@"\") + 1, (directory.Length - directory.LastIndexOf(@"\")) - 1);
+                Directory.CreateDirectory("c:\\History\\" + dirName);
                 string[] subFiles = Directory.GetFiles(directory);
                 foreach (string subFile in subFiles)
                 {
-                    File.Copy(subFile, "c:\\History\\" + path + @"\" + subFile.Substring(subFile.LastIndexOf(@"\") + 1, (subFile.Length - subFile.LastIndexOf(@"\")) - 1), true);
+                    File.Copy(subFile, "c:\\History\\" + dirName + @"\" + subFile.Substring(subFile.LastIndexOf(@"\") + 1, (subFile.Length - subFile.LastIndexOf(@"\")) - 1), true);
                 }
                 string[] subDirectories = Directory.GetDirectories(directory);
                 foreach (string subDirectory in subDirectories)
                 {
                     string subDirName = subDirectory.Substring(subDirectory.LastIndexOf(@"\") + 1, (subDirectory.Length - subDirectory.LastIndexOf(@"\")) - 1);
-                    Directory.CreateDirectory("c:\\History\\" + path + @"\" + subDirName);
+                    Directory.CreateDirectory("c:\\History\\" + dirName + @"\" + subDirName);
                     string[] innerFiles = Directory.GetFiles(subDirectory);
                     foreach (string innerFile in innerFiles)
                     {
-                        string sourceFileName = innerFile;
-                        string[] parts = new string[] { @"C:\History\", path, @"\", subDirName, @"\", innerFile.Substring(innerFile.LastIndexOf(@"\") + 1, (innerFile.Length - innerFile.LastIndexOf(@"\")) - 1) };
-                        File.Copy(sourceFileName, string.Concat(parts), true);
+                        File.Copy(innerFile, @"C:\History\" + dirName + @"\" + subDirName + @"\" + innerFile.Substring(innerFile.LastIndexOf(@"\") + 1, (innerFile.Length - innerFile.LastIndexOf(@"\")) - 1), true);
                     }
                 }
             }
@@ -345,22 +343,22 @@ namespace USB_Suite
                     string name = node.ChildNodes[1].InnerText;
                     string input = node.ChildNodes[3].InnerText;
                     string valueType = node.ChildNodes[2].InnerText;
-                    string subkey = "";
+                    string subKeyPath = "";
                     Microsoft.Win32.RegistryKey subKey;
                     if (keyPath.IndexOf("HKEY_CURRENT_USER") > -1)
                     {
                         // Paths are written from RegistryKey.Name, so the root is a prefix; 0x12
                         // (18) is the length of "HKEY_CURRENT_USER" plus its backslash, leaving
                         // the relative subkey path.
-                        subkey = keyPath.Substring(0x12, keyPath.Length - 0x12);
-                        subKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey);
+                        subKeyPath = keyPath.Substring(0x12, keyPath.Length - 0x12);
+                        subKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKeyPath);
                     }
                     else
                     {
                         // 0x13 (19) is the length of "HKEY_LOCAL_MACHINE" plus its backslash; any
                         // path without the current-user root is treated as a local-machine one.
-                        subkey = keyPath.Substring(0x13, keyPath.Length - 0x13);
-                        subKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(subkey);
+                        subKeyPath = keyPath.Substring(0x13, keyPath.Length - 0x13);
+                        subKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(subKeyPath);
                     }
                     object value = null;
                     // ValueType holds the CLR type name written at export (GetType()), so these
@@ -446,8 +444,7 @@ namespace USB_Suite
                     {
                         // Each byte is appended as two uppercase hex digits through ToString("X2"),
                         // e.g. 0x0A gives "0A" and 0xFF gives "FF".
-                        short number = Convert.ToInt16(b.ToString());
-                        hexValue = hexValue + number.ToString("X2");
+                        hexValue = hexValue + b.ToString("X2");
                     }
                     // The value sits in CDATA so characters such as < and & need no escaping;
                     // Path and ValueName are escaped, and ValueType is a type name.
@@ -475,7 +472,6 @@ namespace USB_Suite
         /// </summary>
         public void readValues(int keyType, string keyName)
         {
-            keyName.Substring(keyName.IndexOf(@"\"), (keyName.Length - keyName.IndexOf(@"\")) - 1);
             Microsoft.Win32.RegistryKey key;
             string hexValue = "";
             string[] valueNames;
@@ -503,8 +499,7 @@ namespace USB_Suite
                     byte[] bytes = (byte[]) key.GetValue(valueName);
                     foreach (byte b in bytes)
                     {
-                        short number = Convert.ToInt16(b.ToString());
-                        hexValue = hexValue + number.ToString("X2");
+                        hexValue = hexValue + b.ToString("X2");
                     }
                     this.regValues = string.Concat(new object[] { this.regValues, "\n<RegistryKey><Path>", SecurityElement.Escape(key.Name), "</Path><ValueName>", SecurityElement.Escape(valueName), "</ValueName><ValueType>", key.GetValue(valueName).GetType(), "</ValueType><Value><![CDATA[", hexValue.Trim(), "]]></Value></RegistryKey>" });
                 }
