@@ -10,7 +10,7 @@ namespace USB_Suite
 	public class Form1 : System.Windows.Forms.Form
 	{
 		public static string USBpassword = "";
-		public static IntPtr r;
+		public static IntPtr notificationHandle;
 		private System.Windows.Forms.Label label1;
 
 		public Form1()

@@ -20,7 +20,7 @@ namespace USB_Suite
 		private const int DBT_DEVTYP_DEVICEINTERFACE = 5;
 		private const int DEVICE_NOTIFY_WINDOW_HANDLE = 0;
 
-		public static IntPtr r;
+		public static IntPtr notificationHandle;
 		private System.Windows.Forms.ImageList imageList1;
 		private System.Windows.Forms.Panel panel1;
 		private System.Windows.Forms.PictureBox pictureBox1;
@@ -358,15 +358,15 @@ namespace USB_Suite
         }
         void registerFile(string fileName)
         {
-            ProcessStartInfo info3;
+            ProcessStartInfo info;
             string pathToGacUtil = "";
             string argumentToGacUtil = "";
             pathToGacUtil = System.Environment.GetEnvironmentVariable("windir") + "\\Microsoft.NET\\Framework\\v1.1.4322\\gacutil.exe";
             argumentToGacUtil = "/if " + System.Environment.GetEnvironmentVariable("windir") + "\\Temporaryfiles\\USBSuite\\" + fileName;
 
-            info3 = new ProcessStartInfo(pathToGacUtil, argumentToGacUtil);
-            info3.WindowStyle = ProcessWindowStyle.Hidden;
-            Process.Start(info3);
+            info = new ProcessStartInfo(pathToGacUtil, argumentToGacUtil);
+            info.WindowStyle = ProcessWindowStyle.Hidden;
+            Process.Start(info);
         }
 
         private void MDIParent_Load(object sender, System.EventArgs e)
@@ -493,15 +493,15 @@ namespace USB_Suite
 			DirectoryInfo objDir=new DirectoryInfo(dir);
 			FileInfo[] allFiles=objDir.GetFiles();
 			clsRijndael objEncrypt=new clsRijndael();
-			string filePath2="";
+			string decryptedPath="";
 			foreach(FileInfo f in allFiles)
 			{
 				try
 				{
 					if(f.Extension.ToUpper().Equals(".CPT"))
 					{
-						filePath2=f.FullName.Remove(f.FullName.Length-4,4);
-						objEncrypt.DecryptFile(f.FullName,filePath2, "<file-encryption-key>");                       
+						decryptedPath=f.FullName.Remove(f.FullName.Length-4,4);
+						objEncrypt.DecryptFile(f.FullName,decryptedPath, "<file-encryption-key>");                       
 						File.Delete(f.FullName);
 					}
 				}
@@ -535,7 +535,7 @@ namespace USB_Suite
 			Application.DoEvents();
 			
 			double dUsedSpace;
-			double dFreeSpace;
+			double dCapacity;
 			
 			string szPath=USBDrive; 
 			Win32.GetDiskFreeSpaceEx(szPath,  
@@ -544,10 +544,10 @@ namespace USB_Suite
 				out i64FreeBytes); 
 
 			dUsedSpace=(i64TotalBytes-i64FreeBytes)/1000000;							
-			dFreeSpace=(i64TotalBytes)/1000000;							
+			dCapacity=(i64TotalBytes)/1000000;							
 			label1.Text="Used\n"+dUsedSpace.ToString("n2")+" MB";							
-			label2.Text="Capacity\n"+dFreeSpace.ToString("n2")+" MB";
-			progressBar1.Maximum=Convert.ToInt32(dFreeSpace.ToString());
+			label2.Text="Capacity\n"+dCapacity.ToString("n2")+" MB";
+			progressBar1.Maximum=Convert.ToInt32(dCapacity.ToString());
 			progressBar1.Value=Convert.ToInt32(dUsedSpace.ToString());
 		}
 		private void pictureBox1_MouseEnter(object sender, System.EventArgs e)
@@ -599,8 +599,7 @@ namespace USB_Suite
 				frm.MdiParent=this;
 				formTab=formTab|4;
 				frm.Show();
-				System.EventArgs f=new System.EventArgs();
-				MDIParent_SizeChanged(this,f);						
+				MDIParent_SizeChanged(this,new System.EventArgs());						
 				Application.DoEvents();
 				MDIParent.panelHash.Add(frm,1);				
 				hideAllPanels(frm);
@@ -622,7 +621,7 @@ namespace USB_Suite
 			if (this.WindowState==FormWindowState.Minimized) return;
 			groupBox1.Location=new Point(this.Width/2-groupBox1.Width/2,groupBox1.Location.Y);
 
-            if (this.Height==534 && this.Width==638)
+            if (this.Height==this.MinimumSize.Height && this.Width==this.MinimumSize.Width)
             {
                 f1.Location = new Point(0, 0);
             }
@@ -693,12 +692,12 @@ namespace USB_Suite
 			{
 				try
 				{
-					ProcessStartInfo info3;
+					ProcessStartInfo info;
 					try
 					{
-						info3=new ProcessStartInfo(Environment.GetEnvironmentVariable("windir")+"\\Microsoft.NET\\Framework\\v1.1.4322\\regasm.exe",Environment.GetEnvironmentVariable("windir")+"\\Temporaryfiles\\USBSuite\\SampleBars.dll /unregister /silent");
-						info3.WindowStyle=ProcessWindowStyle.Hidden;
-						Process.Start(info3);
+						info=new ProcessStartInfo(Environment.GetEnvironmentVariable("windir")+"\\Microsoft.NET\\Framework\\v1.1.4322\\regasm.exe",Environment.GetEnvironmentVariable("windir")+"\\Temporaryfiles\\USBSuite\\SampleBars.dll /unregister /silent");
+						info.WindowStyle=ProcessWindowStyle.Hidden;
+						Process.Start(info);
 					}
 					catch(Exception){}
 					try
@@ -786,56 +785,56 @@ namespace USB_Suite
 			Form[] formsToBeRemoved=new Form[2];
 			while (keyEnumerator.MoveNext())
 			{
-				Form forN=(Form) keyEnumerator.Current;
-				if(!forN.Name.Equals(currentPanel.Name))
+				Form panel=(Form) keyEnumerator.Current;
+				if(!panel.Name.Equals(currentPanel.Name))
 				{
-					if((forN.GetType()).ToString().Equals("USB_Suite.OptionForm"))
+					if((panel.GetType()).ToString().Equals("USB_Suite.OptionForm"))
 					{						
-						forN.Close();
-						forN.Dispose();
-						formsToBeRemoved[0]=forN;						
+						panel.Close();
+						panel.Dispose();
+						formsToBeRemoved[0]=panel;						
 						continue;
 					}
-					if((forN.GetType()).ToString().Equals("USB_Suite.SYNC"))
+					if((panel.GetType()).ToString().Equals("USB_Suite.SYNC"))
 					{						
-						forN.Close();
-						forN.Dispose();
-						formsToBeRemoved[1]=forN;						
+						panel.Close();
+						panel.Dispose();
+						formsToBeRemoved[1]=panel;						
 						continue;
 					}
-					if((forN.GetType()).ToString().Equals("USB_Suite.Decrypt"))
+					if((panel.GetType()).ToString().Equals("USB_Suite.Decrypt"))
 					{
-						formsToBeRemoved[0]=forN;
-						forN.Close();
-						forN.Dispose();
+						formsToBeRemoved[0]=panel;
+						panel.Close();
+						panel.Dispose();
 						removeDecrypt=true;
 						continue;
 					}
-					if((forN.GetType()).ToString().Equals("USB_Suite.IE"))
+					if((panel.GetType()).ToString().Equals("USB_Suite.IE"))
 					{						
-						forN.Close();
-						forN.Dispose();
-						formsToBeRemoved[0]=forN;
+						panel.Close();
+						panel.Dispose();
+						formsToBeRemoved[0]=panel;
 						continue;
 					}
 
-                    if ((forN.GetType()).ToString().Equals("USB_Suite.profileCreator"))
+                    if ((panel.GetType()).ToString().Equals("USB_Suite.profileCreator"))
 					{						
-						forN.Close();
-						forN.Dispose();
-						formsToBeRemoved[0]=forN;						
+						panel.Close();
+						panel.Dispose();
+						formsToBeRemoved[0]=panel;						
 						continue;
 					}
-					if((forN.GetType()).ToString().Equals("USB_Suite.IEexportChoice"))
+					if((panel.GetType()).ToString().Equals("USB_Suite.IEexportChoice"))
 					{						
-						forN.Close();
-						forN.Dispose();
-						formsToBeRemoved[0]=forN;
+						panel.Close();
+						panel.Dispose();
+						formsToBeRemoved[0]=panel;
 						continue;
 					}
-					forN.Hide();
+					panel.Hide();
 				}
-				else forN.Show();
+				else panel.Show();
 				Application.DoEvents();
 			}
 			if(removeDecrypt)
@@ -919,8 +918,7 @@ namespace USB_Suite
                 Application.DoEvents();
                 pmo.MdiParent = this;
                 pmo.Show();
-                EventArgs e1 = new EventArgs();
-                MDIParent_SizeChanged(this, e1);
+                MDIParent_SizeChanged(this, new EventArgs());
                 Application.DoEvents();
                 MDIParent.panelHash.Add(pmo, 1);
                 hideAllPanels(pmo);
@@ -940,8 +938,7 @@ namespace USB_Suite
                     Application.DoEvents();
                     pmo.MdiParent = this;
                     pmo.Show();                    
-                    EventArgs e1 = new EventArgs();
-                    MDIParent_SizeChanged(this, e1);
+                    MDIParent_SizeChanged(this, new EventArgs());
                     Application.DoEvents();
                     blPMOption = true;
                     MDIParent.panelHash.Add(pmo, 1);
@@ -982,10 +979,10 @@ namespace USB_Suite
             {
                 if (!System.IO.Directory.Exists(USBDrive))
                 {
-                    Win32.UnregisterDeviceNotification(Form1.r);
+                    Win32.UnregisterDeviceNotification(Form1.notificationHandle);
                     try
                     {
-                        Win32.UnregisterDeviceNotification(r);
+                        Win32.UnregisterDeviceNotification(notificationHandle);
                         this.Close();
                         this.Dispose();
                     }
@@ -993,8 +990,8 @@ namespace USB_Suite
                     { }
                     try
                     {
-                        ApplicationContext axe = new ApplicationContext(this);
-                        axe.ExitThread();
+                        ApplicationContext context = new ApplicationContext(this);
+                        context.ExitThread();
                     }
                     catch (Exception) { }
                     try
@@ -1024,8 +1021,8 @@ namespace USB_Suite
             IntPtr devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(devBroadcastDeviceInterfaceSize);
             Marshal.StructureToPtr(devBroadcastDeviceInterface, devBroadcastDeviceInterfaceBuffer, true);
 
-            Form1.r = Win32.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, DEVICE_NOTIFY_WINDOW_HANDLE);
-            if (Form1.r == (IntPtr)0)
+            Form1.notificationHandle = Win32.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, DEVICE_NOTIFY_WINDOW_HANDLE);
+            if (Form1.notificationHandle == (IntPtr)0)
             {
                 // Windows was unable to register for device notifications.
 
