@@ -160,9 +160,9 @@ namespace USB_Suite
 			TreeNodeCollection tncCollection = m_tnRootNode.Nodes;
 			string[] strDrives = Environment.GetLogicalDrives();
 			string l_strDrive = "";
-			foreach(object o in strDrives)
+			foreach(string o in strDrives)
 			{
-				l_strDrive = (string)o;
+				l_strDrive = o;
 				int i = 0;
 				int j = 0;
 				if(l_strDrive.Equals("A:\\"))
@@ -203,7 +203,7 @@ namespace USB_Suite
 				directories.Add(tn.Text,tn);
 			}
 			TreeNode tnCurrNode;
-			TreeNode temp=null;
+			TreeNode existingNode=null;
 			iLevel++;
 			if(Directory.Exists(l_strCurrDir)==false)
 				return 0;
@@ -216,11 +216,10 @@ namespace USB_Suite
 				int nodeSelectIndex = 0;
 				foreach(string o in strSubdirs)
 				{
-					l_strTemp = (string)o;
+					l_strTemp = o;
 					foldername = GetNameFromPath(l_strTemp);
-					string foldset = foldername;
-					foldset = foldset.ToUpper();
-					if(foldset.Equals("RECYCLED") || foldset.Equals("RECYCLER"))
+					string upperName = foldername.ToUpper();
+					if(upperName.Equals("RECYCLED") || upperName.Equals("RECYCLER"))
 					{
 						nodeIndex = 4;
 						nodeSelectIndex=4;
@@ -240,12 +239,12 @@ namespace USB_Suite
 					try
 					{
 						//look into hashTable first	
-						 temp=(TreeNode)directories[foldername];
+						 existingNode=(TreeNode)directories[foldername];
 						// A folder not yet in the tree gives null here; reading Text then throws
 						// and the catch creates the node.
-						if(temp.Text!="")
+						if(existingNode.Text!="")
 						{
-							tnCurrNode = (TreeNode)temp;
+							tnCurrNode = existingNode;
 						}
 						else
 							throw new Exception("Some Error");
@@ -264,8 +263,7 @@ namespace USB_Suite
 							{
 								// The trailing separator becomes part of the paths returned for
 								// the next level.
-								string temporder = l_strTemp + "\\";
-								PopulateFolders(temporder, tnCurrNode.Nodes, iLevel);
+								PopulateFolders(l_strTemp + "\\", tnCurrNode.Nodes, iLevel);
 							}
 						}
 						catch(Exception e)
@@ -283,9 +281,8 @@ namespace USB_Suite
 
 		private void OnSelectFolderView(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
-			TreeView tempTree=new TreeView();
-			tempTree=(TreeView)sender;
-			if(tempTree.SelectedNode.Text.Equals("My Computer") || tempTree.SelectedNode.Text.Equals("My USB"))
+			TreeView tree=(TreeView)sender;
+			if(tree.SelectedNode.Text.Equals("My Computer") || tree.SelectedNode.Text.Equals("My USB"))
 				return;
 			TreeNode l_tnCurrNode = e.Node;
 			if(m_tnRootNode == l_tnCurrNode)
@@ -605,9 +602,9 @@ namespace USB_Suite
 
 					// Explorer applies a Desktop.ini only when it is hidden and system and the
 					// folder has the system attribute.
-					StreamWriter iniFile1=new StreamWriter(tgtFolder+"\\Desktop.ini",false);
-					iniFile1.Write("[.ShellClassInfo]\r\nIconFile=%SystemRoot%\\TemporaryFiles\\USBSuite\\sync_ico.ico \r\nIconIndex=0\r\nInfoTip=\""+myEnumerator.Key.ToString().Replace("\\\\","\\")+"\"");
-					iniFile1.Close();
+					StreamWriter usbIniFile=new StreamWriter(tgtFolder+"\\Desktop.ini",false);
+					usbIniFile.Write("[.ShellClassInfo]\r\nIconFile=%SystemRoot%\\TemporaryFiles\\USBSuite\\sync_ico.ico \r\nIconIndex=0\r\nInfoTip=\""+myEnumerator.Key.ToString().Replace("\\\\","\\")+"\"");
+					usbIniFile.Close();
 
 					FileInfo f = new FileInfo(tgtFolder+"\\Desktop.ini");
 
@@ -646,18 +643,18 @@ namespace USB_Suite
 						fileChange.Attributes &= ~FileAttributes.System;
 
 						//Single machine existing file append new Info
-						XmlDocument TempXmlDoc=new XmlDocument();
-						TempXmlDoc.Load(myEnumerator.Key.ToString()+"\\usbxml.xml");
+						XmlDocument hddXmlDoc=new XmlDocument();
+						hddXmlDoc.Load(myEnumerator.Key.ToString()+"\\usbxml.xml");
 
 						
-						XmlDocumentFragment newNodeWriter = TempXmlDoc.CreateDocumentFragment();
+						XmlDocumentFragment fragment = hddXmlDoc.CreateDocumentFragment();
 	
-						newNodeWriter.InnerXml = xmlData;
-						TempXmlDoc.DocumentElement.AppendChild(newNodeWriter);
+						fragment.InnerXml = xmlData;
+						hddXmlDoc.DocumentElement.AppendChild(fragment);
 
 						XmlTextWriter xmlFile=new XmlTextWriter(myEnumerator.Key.ToString()+"\\usbxml.xml",null); 
 						xmlFile.Formatting=Formatting.Indented;
-						TempXmlDoc.WriteContentTo(xmlFile); 
+						hddXmlDoc.WriteContentTo(xmlFile); 
 						xmlFile.Close(); 
 
 					}
@@ -675,8 +672,8 @@ namespace USB_Suite
 					if(!File.Exists(myEnumerator.Key.ToString()+"\\Desktop.ini"))
 					{
 						StreamWriter iniFile=new StreamWriter(myEnumerator.Key.ToString()+"\\Desktop.ini",false);
-						String tempStr1="[.ShellClassInfo]\r\nIconFile=%SystemRoot%\\TemporaryFiles\\USBSuite\\sync_ico.ico \r\nIconIndex=0\r\nInfoTip=\"Folder is marked for SYNC\"";
-						iniFile.Write(tempStr1);
+						String iniText="[.ShellClassInfo]\r\nIconFile=%SystemRoot%\\TemporaryFiles\\USBSuite\\sync_ico.ico \r\nIconIndex=0\r\nInfoTip=\"Folder is marked for SYNC\"";
+						iniFile.Write(iniText);
 						iniFile.Close();
 
 						//set attribute hidden & system
@@ -711,15 +708,15 @@ namespace USB_Suite
 					mainXML.Attributes &= ~FileAttributes.System;
 				}
 
-				XmlTextWriter xTemp=new XmlTextWriter(OptionForm.USBDrive+"usbxml.xml",null); 
+				XmlTextWriter xmlWriter=new XmlTextWriter(OptionForm.USBDrive+"usbxml.xml",null); 
 				try
 				{
-					xTemp.Formatting=Formatting.Indented;
-					mainXmlDoc.WriteContentTo(xTemp); 
+					xmlWriter.Formatting=Formatting.Indented;
+					mainXmlDoc.WriteContentTo(xmlWriter); 
 				}
 				finally
 				{
-					xTemp.Close(); 
+					xmlWriter.Close(); 
 				}
 							
 				mainXML.Attributes |= FileAttributes.ReadOnly;
@@ -851,15 +848,14 @@ namespace USB_Suite
 					m_tvFolderView.Parent.Focus();
 					return;
 				}
-				string[] strDirsInside = Directory.GetFiles(l_strPath);
+				string[] strFilesInside = Directory.GetFiles(l_strPath);
 				int l_nCount = 0;
 				string itemName = "";
-				string[] strTemp = new string[4];
+				string[] strSubItems = new string[4];
 				long l_llFileLen = 0;
-				foreach(string f in strDirsInside)
+				foreach(string f in strFilesInside)
 				{
-					itemName = (string)f;
-					itemName.ToUpper();
+					itemName = f;
 					if(!GetNameFromPath(itemName).ToUpper().Equals("PAGEFILE.SYS"))
 					{
 						DateTime oDateCreated = File.GetCreationTime(f);
@@ -867,20 +863,20 @@ namespace USB_Suite
 						FileInfo tempFile=new FileInfo(f);
 						l_llFileLen = tempFile.Length;
 						itemName = GetNameFromPath(itemName);
-						strTemp[0] = itemName;
-						strTemp[1] = ConvertFileLenToKB(l_llFileLen);
-						strTemp[2] = oDateCreated.Day.ToString()+"/"+oDateCreated.Month.ToString()+"/"+oDateCreated.Year.ToString()+" "+oDateCreated.Hour.ToString()+":"+oDateCreated.Minute.ToString()+":"+oDateCreated.Second.ToString();
-						strTemp[3] = oDateModified.Day.ToString()+"/"+oDateModified.Month.ToString()+"/"+oDateModified.Year.ToString()+" "+oDateModified.Hour.ToString()+":"+oDateModified.Minute.ToString()+":"+oDateModified.Second.ToString();
+						strSubItems[0] = itemName;
+						strSubItems[1] = ConvertFileLenToKB(l_llFileLen);
+						strSubItems[2] = oDateCreated.Day.ToString()+"/"+oDateCreated.Month.ToString()+"/"+oDateCreated.Year.ToString()+" "+oDateCreated.Hour.ToString()+":"+oDateCreated.Minute.ToString()+":"+oDateCreated.Second.ToString();
+						strSubItems[3] = oDateModified.Day.ToString()+"/"+oDateModified.Month.ToString()+"/"+oDateModified.Year.ToString()+" "+oDateModified.Hour.ToString()+":"+oDateModified.Minute.ToString()+":"+oDateModified.Second.ToString();
 					}
 					else
 					{
-						strTemp[0] = "unknown";
-						strTemp[1] = "unknown";
-						strTemp[2] = "unknown";
-						strTemp[3] = "unknown";
+						strSubItems[0] = "unknown";
+						strSubItems[1] = "unknown";
+						strSubItems[2] = "unknown";
+						strSubItems[3] = "unknown";
 					}
 
-					ListViewItem item = new ListViewItem(strTemp, 0);
+					ListViewItem item = new ListViewItem(strSubItems, 0);
 					m_lvFileView.Items.Add(item);
 					l_nCount++;
 				}
@@ -931,32 +927,31 @@ namespace USB_Suite
 		protected string FormatString(string l_strInput)
 		{
 			int i = 0;
-			int set = 0;
+			int index = 0;
 			int digCount = 1;
-			string new1 = "";
-			l_strInput.Trim();
+			string reversed = "";
 
 			i = l_strInput.Length;
 			i--;
 			while(i >= 0)
 			{
-				new1 = new1 + l_strInput[i];
+				reversed = reversed + l_strInput[i];
 				if(digCount % 3 == 0 && i > 0)
 				{
-					set++;
-					new1 = new1 + ',';
+					index++;
+					reversed = reversed + ',';
 				}
 				i--;
-				set++;
+				index++;
 				digCount++;
 			}
-			string new2 = "";
-			i = new1.Length;
+			string formatted = "";
+			i = reversed.Length;
 			i--;
-			set = i;
-			for(; set >= 0; set--)
-				new2 = new2 + new1[set];
-			return new2;
+			index = i;
+			for(; index >= 0; index--)
+				formatted = formatted + reversed[index];
+			return formatted;
 		}
 
 		private void m_tvFolderView_AfterCheck(object sender, System.Windows.Forms.TreeViewEventArgs e)
@@ -1014,8 +1009,8 @@ namespace USB_Suite
 			// Each time the form becomes focusable again the maps are read and the tree rebuilt so
 			// synced folders show their icon; the rebuilt tree has nothing ticked, so neither has
 			// the table.
-			Form sen = (Form)sender;
-			if(sen.CanFocus)
+			Form form = (Form)sender;
+			if(form.CanFocus)
 			{
 				checkedNodes.Clear();
 				readUSBXML(1);
