@@ -74,9 +74,9 @@ namespace USB_Suite
 
 		public void initializeSync(int i)
 		{
-			FileInfo xfile2 = new FileInfo(OptionForm.USBDrive+"usbxml.xml");
+			FileInfo usbXmlFile = new FileInfo(OptionForm.USBDrive+"usbxml.xml");
 
-			if(!xfile2.Exists && i==1)
+			if(!usbXmlFile.Exists && i==1)
 			{
 				MessageBox.Show("There are no SYNC jobs created on this USB drive. Please create a SYNC job first.");
 				this.Close();
@@ -103,7 +103,6 @@ namespace USB_Suite
 
 		public void readUSBXML(int driveEnum)
 		{
-			Hashtable syncFolderMap = new Hashtable() ;
 			syncMap = new Hashtable() ;
 
 			XmlDocument xd = new XmlDocument() ;
@@ -124,7 +123,6 @@ namespace USB_Suite
 			xi = xn.Select("/xsync/machine[@name='"+Environment.MachineName+"']");
 			
 			
-			XmlNodeList xnList = xd.GetElementsByTagName("machine");
 			
 			while(xi.MoveNext())
 			{
@@ -432,21 +430,21 @@ namespace USB_Suite
 			{
 				if(objDrive == null)break;
 				strDrive = objDrive.ToString();
-				int imageIndex_SAI = 0;
-				int imageIndex_SSI = 0;
+				int imageIndex = 0;
+				int selectedImageIndex = 0;
 
 				if(strDrive.Equals("A:\\"))
 				{
-					imageIndex_SAI = 1;
-					imageIndex_SSI = 1;
+					imageIndex = 1;
+					selectedImageIndex = 1;
 				}
 				else
 				{
-					imageIndex_SAI = 2;
-					imageIndex_SSI = 3;
+					imageIndex = 2;
+					selectedImageIndex = 3;
 				}
 
-				TreeNode rootNode = new TreeNode(strDrive, imageIndex_SAI, imageIndex_SSI);
+				TreeNode rootNode = new TreeNode(strDrive, imageIndex, selectedImageIndex);
 				tcCol.Add(rootNode);			
 				//Populate the drive node, if it is not "A:\\"
 
@@ -468,7 +466,7 @@ namespace USB_Suite
 			Application.DoEvents();
 			Hashtable pathNodeMap = new Hashtable() ;			
 			
-			TreeNode tnCurrNode_SF;
+			TreeNode existingNode;
 			TreeNode tnNode = null;
 
 			TreeNodeCollection tcMapping = l_tcCollection; 
@@ -489,19 +487,19 @@ namespace USB_Suite
 				
 
 				string strFullPath="",strDirName="";
-				int imageIndex_CNINSF=0;
-				int imageIndex_SSINSF=0;
+				int imageIndex=0;
+				int selectedImageIndex=0;
 
 				
-				IDictionaryEnumerator myEnumerator1 = syncMap.GetEnumerator();
+				IDictionaryEnumerator myEnumerator = syncMap.GetEnumerator();
 			
 				
-				while(myEnumerator1.MoveNext())
+				while(myEnumerator.MoveNext())
 				{
 					
 					Application.DoEvents();
 					l_tcCollection = tcMapping;
-					strFullPath = myEnumerator1.Key.ToString();
+					strFullPath = myEnumerator.Key.ToString();
 					
 					if(!(strFullPath.Substring(0,3).Equals(l_strCurrDir)))
 					{
@@ -527,31 +525,30 @@ namespace USB_Suite
 						strDirName = strArrFolders[iFolderCnt];
 					
 						
-						string temp1 = strDirName ;
-						temp1 = temp1.ToUpper() ;
-						if(temp1.Equals("RECYCLED") || temp1.Equals("RECYCLER"))
+						string upperName = strDirName.ToUpper() ;
+						if(upperName.Equals("RECYCLED") || upperName.Equals("RECYCLER"))
 						{
-							imageIndex_CNINSF=4;
-							imageIndex_SSINSF=4;
+							imageIndex=4;
+							selectedImageIndex=4;
 						}
 						else
 						{
-							imageIndex_CNINSF=2;
-							imageIndex_SSINSF=3;
+							imageIndex=2;
+							selectedImageIndex=3;
 							if(iFolderCnt == (strArrFolders.Length -1) )
 							{
-								imageIndex_CNINSF =6;
-								imageIndex_SSINSF=5;
+								imageIndex =6;
+								selectedImageIndex=5;
 							}
 
 						}
 						
 						try
 						{
-						tnCurrNode_SF = (TreeNode) pathNodeMap[strSubFPath];
-						if(tnCurrNode_SF.Text!="")
+						existingNode = (TreeNode) pathNodeMap[strSubFPath];
+						if(existingNode.Text!="")
 						{
-							tnNode = tnCurrNode_SF;
+							tnNode = existingNode;
 							l_tcCollection = tnNode.Nodes;
 						}
 						else
@@ -562,7 +559,7 @@ namespace USB_Suite
 						catch(Exception)
 						{
 						
-						tnNode = new TreeNode(strDirName, imageIndex_CNINSF, imageIndex_SSINSF);
+						tnNode = new TreeNode(strDirName, imageIndex, selectedImageIndex);
 						
 						if( (progressBar1.Value+progressBar1.Step) <=progressBar1.Maximum)
 						{
@@ -572,7 +569,7 @@ namespace USB_Suite
 						
 
 
-						if(imageIndex_CNINSF == 6)
+						if(imageIndex == 6)
 						{
 							tnNode.Checked = true;
 							try
@@ -621,8 +618,7 @@ namespace USB_Suite
 
 		private void OnSelectFolderView(object sender, System.Windows.Forms.TreeViewEventArgs e)
 		{
-			TreeView tv = new TreeView();
-			tv = (TreeView) sender;
+			TreeView tv = (TreeView) sender;
 
 			if(tv.SelectedNode.Text.Equals("My Computer") || tv.SelectedNode.Text.Equals("My USB") )
 			{
@@ -673,8 +669,8 @@ namespace USB_Suite
 
 		private string GetNameFromPath(string l_strPath)
 		{
-			string retval = "";
-			string retval1 = "";
+			string reversed = "";
+			string name = "";
 
 			int i = l_strPath.Length;
 			i--;
@@ -682,15 +678,15 @@ namespace USB_Suite
 			for(;i>=0;i--)
 			{
 				if(l_strPath[i] == '\\')break;
-				retval = retval + l_strPath[i];
+				reversed = reversed + l_strPath[i];
 			}
-			i= retval.Length;
+			i= reversed.Length;
 			i--;
 			for(;i>=0;i--)
 			{
-				retval1 = retval1 + retval[i];			
+				name = name + reversed[i];			
 			}
-			return retval1;
+			return name;
 		}
 
 		private void m_tvFolderView_BeforeExpand_1(object sender, System.Windows.Forms.TreeViewCancelEventArgs e)
@@ -820,7 +816,6 @@ namespace USB_Suite
 				foreach(string strTemp in strArrFiles)
 				{
 					strName = strTemp;
-					strName.ToUpper() ;
 					if(GetNameFromPath(strName).ToUpper().Equals("PAGEFILE.SYS")==true)
 					{
 						strArrSubItems[0]= "unknown";
@@ -867,7 +862,7 @@ namespace USB_Suite
 		
 		protected string ConvertFileLenToKB(long ll_FileSize)
 		{
-			string temp1 = "";
+			string s = "";
 			
 			int KB1 = 1024;
 			int KB_Cnt=0;
@@ -879,62 +874,61 @@ namespace USB_Suite
 			}
 			if(KB_Cnt>0)
 			{
-			temp1 = KB_Cnt.ToString();
+			s = KB_Cnt.ToString();
 			}
 			else
 			{
-				temp1 = ll_FileSize.ToString();
+				s = ll_FileSize.ToString();
 			}
 			
 
-			temp1 = FormatString(temp1);
+			s = FormatString(s);
 			if(KB_Cnt>0)
 			{
-				temp1 += " KB";
+				s += " KB";
 			}
 				
-			return temp1;
+			return s;
 		}
 		
 		protected string FormatString(string l_strInput)
 		{
-			int temp1=0;
-			int temp2=0;
-			int temp3=1;
+			int i=0;
+			int index=0;
+			int digCount=1;
 			
-			string temp4="";
+			string reversed="";
 
-			l_strInput.Trim();
-			temp1=l_strInput.Length;
-			temp1--;
+			i=l_strInput.Length;
+			i--;
 
-			while(temp1>=0)
+			while(i>=0)
 			{
-				temp4 = temp4 + l_strInput[temp1];
-				if(((temp3 % 3)==0)&&(temp1>0))
+				reversed = reversed + l_strInput[i];
+				if(((digCount % 3)==0)&&(i>0))
 				{
-					temp2++;
-					temp4 = temp4 + ',';
+					index++;
+					reversed = reversed + ',';
 				}
 
-				temp1--;
-				temp2++;
-				temp3++;
+				i--;
+				index++;
+				digCount++;
 			}
 
 			
-			string temp5 = "";
+			string formatted = "";
 
-			temp1 = temp4.Length;
-			temp1--;
-			temp2 = temp1;
+			i = reversed.Length;
+			i--;
+			index = i;
 
-			for(;temp2>=0;temp2--)
+			for(;index>=0;index--)
 			{
-				temp5 = temp5 + temp4[temp2];
+				formatted = formatted + reversed[index];
 			}
 			
-			return temp5;
+			return formatted;
 
 		}
 			
@@ -1060,13 +1054,9 @@ namespace USB_Suite
 			XmlDocument srcXMLFile = new XmlDocument();
 			srcXMLFile.XmlResolver = null;
 
-			string computerName = System.Environment.MachineName ;
+			FileInfo usbXmlFile = new FileInfo(OptionForm.USBDrive + "usbxml.xml" );
 
-			string machineElement = "<xsync><machine name=\""+ computerName +"\">";
-
-			FileInfo tmep2 = new FileInfo(OptionForm.USBDrive + "usbxml.xml" );
-
-			if(tmep2.Exists)
+			if(usbXmlFile.Exists)
 			{
 				srcXMLFile.Load(OptionForm.USBDrive + "usbxml.xml");
 			}
@@ -1077,8 +1067,6 @@ namespace USB_Suite
 
 			while(Enumerator.MoveNext())
 			{
-				
-				FileInfo temp = new FileInfo(Enumerator.Key.ToString() + @"\usbxml.xml");
 				
 				if(syncMap.ContainsKey(Enumerator.Key.ToString()))
 				{
@@ -1123,8 +1111,8 @@ namespace USB_Suite
 				MDIParent.panelHash.Add(MDIParent.frm, 1);
 				MDIParent.frm.Show() ;
 			}
-			MDIParent parF = (MDIParent)this.MdiParent ;
-			parF.refreshFreeSpaceIndicator();
+			MDIParent mdiParent = (MDIParent)this.MdiParent ;
+			mdiParent.refreshFreeSpaceIndicator();
 
 			this.Close();	
 		}
@@ -1133,17 +1121,17 @@ namespace USB_Suite
 		{
 
 
-			XmlElement xe = xd.CreateElement("machine") ;
-			xe.SetAttribute("name",System.Environment.MachineName ) ;
+			XmlElement machineNode = xd.CreateElement("machine") ;
+			machineNode.SetAttribute("name",System.Environment.MachineName ) ;
 
-			XmlElement xe2 = xd.CreateElement("HDDfolder");
-			xe2.InnerText = hddPath ;
-			xe.AppendChild(xe2);
+			XmlElement HDDfolder = xd.CreateElement("HDDfolder");
+			HDDfolder.InnerText = hddPath ;
+			machineNode.AppendChild(HDDfolder);
 			 
-			XmlElement xe3 = xd.CreateElement("USBfolder");
-			xe3.InnerText = USBPath ;
-			xe.AppendChild(xe3);
-			xd.DocumentElement.AppendChild(xe);
+			XmlElement USBfolder = xd.CreateElement("USBfolder");
+			USBfolder.InnerText = USBPath ;
+			machineNode.AppendChild(USBfolder);
+			xd.DocumentElement.AppendChild(machineNode);
 		}
 
 		private void button1_Click(object sender, System.EventArgs e)
@@ -1209,50 +1197,50 @@ namespace USB_Suite
 			{
 				label1.Text = "UnSyncing " + Enumerator.Key.ToString() ;
 
-				FileInfo temp4 = null;
-				FileInfo temp3 = null;
+				FileInfo markerFile = null;
+				FileInfo iniFile = null;
 				string actualFolder = "";
 				if(syncMap.ContainsKey(Enumerator.Key.ToString()))
 				{
 					if(!File.Exists( Enumerator.Key.ToString() + @"\usbxml.xml"))
 					{
-						temp4 = new FileInfo(syncMap[Enumerator.Key.ToString()].ToString() + @"\usbxml.xml"); 
-						temp3 = new FileInfo(syncMap[Enumerator.Key.ToString()].ToString() + @"\Desktop.ini") ;
+						markerFile = new FileInfo(syncMap[Enumerator.Key.ToString()].ToString() + @"\usbxml.xml"); 
+						iniFile = new FileInfo(syncMap[Enumerator.Key.ToString()].ToString() + @"\Desktop.ini") ;
 						File.Delete(Enumerator.Key.ToString()+@"\Desktop.ini") ;
 						actualFolder = syncMap[Enumerator.Key.ToString()].ToString();
 					}
 					else
 					{
-						temp4 = new FileInfo(Enumerator.Key.ToString() + @"\usbxml.xml"); 
-						temp3 = new FileInfo(Enumerator.Key.ToString() + @"\Desktop.ini")  ;
+						markerFile = new FileInfo(Enumerator.Key.ToString() + @"\usbxml.xml"); 
+						iniFile = new FileInfo(Enumerator.Key.ToString() + @"\Desktop.ini")  ;
 						File.Delete(syncMap[Enumerator.Key.ToString()].ToString()+@"\Desktop.ini") ;
-						actualFolder = Enumerator.Key.ToString().ToString();
+						actualFolder = Enumerator.Key.ToString();
 					}
 
 					this.sourceFolder = Enumerator.Key.ToString();
 					this.targetFolder = (string)syncMap[Enumerator.Key.ToString()];
 					
 					
-					if(this.deleteFromXmlAndSave(actualFolder,(string) folderKeyMap[actualFolder],temp4.FullName)==true)
+					if(this.deleteFromXmlAndSave(actualFolder,(string) folderKeyMap[actualFolder],markerFile.FullName)==true)
 					{
 						try
 						{
 							this.sourceFolder = Enumerator.Key.ToString();
 							this.targetFolder = (string)syncMap[Enumerator.Key.ToString()];
 							
-							if(temp3.Exists)
+							if(iniFile.Exists)
 							{
-								temp3.Attributes &= ~System.IO.FileAttributes.Hidden;
-								temp3.Attributes &= ~System.IO.FileAttributes.System ;
-								temp3.Delete();
+								iniFile.Attributes &= ~System.IO.FileAttributes.Hidden;
+								iniFile.Attributes &= ~System.IO.FileAttributes.System ;
+								iniFile.Delete();
 							}
 							
-							temp4.Attributes &= ~System.IO.FileAttributes.ReadOnly;
-							temp4.Attributes &= ~System.IO.FileAttributes.Hidden;
-							temp4.Attributes &= ~System.IO.FileAttributes.System;
+							markerFile.Attributes &= ~System.IO.FileAttributes.ReadOnly;
+							markerFile.Attributes &= ~System.IO.FileAttributes.Hidden;
+							markerFile.Attributes &= ~System.IO.FileAttributes.System;
 						
 							
-							temp4.Delete();
+							markerFile.Delete();
 						}
 						catch(Exception){}
 					}			
@@ -1333,20 +1321,20 @@ namespace USB_Suite
 						
 					}
 					
-					FileInfo tempFI = new FileInfo(OptionForm.USBDrive + "usbxml.xml" );
+					FileInfo usbXmlInfo = new FileInfo(OptionForm.USBDrive + "usbxml.xml" );
 					
-					tempFI.Attributes &= ~FileAttributes.ReadOnly;
-					tempFI.Attributes &= ~FileAttributes.Hidden;
-					tempFI.Attributes &= ~FileAttributes.System;
+					usbXmlInfo.Attributes &= ~FileAttributes.ReadOnly;
+					usbXmlInfo.Attributes &= ~FileAttributes.Hidden;
+					usbXmlInfo.Attributes &= ~FileAttributes.System;
 
-					XmlTextWriter twriter1 = new XmlTextWriter(OptionForm.USBDrive + "usbxml.xml",null);
-					twriter1.Formatting = Formatting.Indented;
-					srcXMLFile.WriteContentTo(twriter1);
-					twriter1.Close();
+					XmlTextWriter writer = new XmlTextWriter(OptionForm.USBDrive + "usbxml.xml",null);
+					writer.Formatting = Formatting.Indented;
+					srcXMLFile.WriteContentTo(writer);
+					writer.Close();
 					
-					tempFI.Attributes |=  FileAttributes.ReadOnly;
-					tempFI.Attributes |=  FileAttributes.Hidden;
-					tempFI.Attributes |=  FileAttributes.System;
+					usbXmlInfo.Attributes |=  FileAttributes.ReadOnly;
+					usbXmlInfo.Attributes |=  FileAttributes.Hidden;
+					usbXmlInfo.Attributes |=  FileAttributes.System;
 				}
 				catch(Exception ex)
 				{
@@ -1387,8 +1375,8 @@ namespace USB_Suite
 				MDIParent.panelHash.Add(MDIParent.frm, 1);
 				MDIParent.frm.Show() ;
 			}
-			MDIParent parF = (MDIParent)this.MdiParent ;
-			parF.refreshFreeSpaceIndicator();
+			MDIParent mdiParent = (MDIParent)this.MdiParent ;
+			mdiParent.refreshFreeSpaceIndicator();
 			Application.DoEvents();	
 			this.Close();
 		}
@@ -1412,8 +1400,6 @@ namespace USB_Suite
 						XmlNode hddPath ;
 						hddPath =  xnNode.FirstChild;
 						
-						string temp1 = m_tnRootNode.Text;
-						
 
 						if(hddPath.InnerText == hddFolder && xnNode.LastChild.InnerText == folderKey)
 						{
@@ -1426,20 +1412,20 @@ namespace USB_Suite
 
 
 
-				FileInfo tempFI = new FileInfo(xmlPath );
+				FileInfo xmlInfo = new FileInfo(xmlPath );
 					
-				tempFI.Attributes &= ~FileAttributes.ReadOnly;
-				tempFI.Attributes &= ~FileAttributes.Hidden;
-				tempFI.Attributes &= ~FileAttributes.System;
+				xmlInfo.Attributes &= ~FileAttributes.ReadOnly;
+				xmlInfo.Attributes &= ~FileAttributes.Hidden;
+				xmlInfo.Attributes &= ~FileAttributes.System;
 				
-				XmlTextWriter twriter1 = new XmlTextWriter(xmlPath,null);
-				twriter1.Formatting = Formatting.Indented;
-				xd.WriteContentTo(twriter1);
-				twriter1.Close();
+				XmlTextWriter writer = new XmlTextWriter(xmlPath,null);
+				writer.Formatting = Formatting.Indented;
+				xd.WriteContentTo(writer);
+				writer.Close();
 					
-				tempFI.Attributes |=  FileAttributes.ReadOnly;
-				tempFI.Attributes |=  FileAttributes.Hidden;
-				tempFI.Attributes |=  FileAttributes.System;
+				xmlInfo.Attributes |=  FileAttributes.ReadOnly;
+				xmlInfo.Attributes |=  FileAttributes.Hidden;
+				xmlInfo.Attributes |=  FileAttributes.System;
 			}
 			catch(Exception)
 			{
@@ -1563,7 +1549,7 @@ namespace USB_Suite
 				syncType =1;
 			}
 
-			MDIParent parF = null;
+			MDIParent mdiParent = null;
 			readUSBXML(syncType);
 			
 			int count = 0 ;
@@ -1573,13 +1559,9 @@ namespace USB_Suite
 			XmlDocument srcXMLFile = new XmlDocument();
 			srcXMLFile.XmlResolver = null;
 
-			string computerName = System.Environment.MachineName ;
+			FileInfo usbXmlFile = new FileInfo(MDIParent.USBDrive + "usbxml.xml" );
 
-			string machineElement = "<xsync><machine name=\""+ computerName +"\">";
-
-			FileInfo xfile2 = new FileInfo(MDIParent.USBDrive + "usbxml.xml" );
-
-			if(xfile2.Exists)
+			if(usbXmlFile.Exists)
 			{
 				srcXMLFile.Load(MDIParent.USBDrive + "usbxml.xml");
 			}
@@ -1609,10 +1591,10 @@ namespace USB_Suite
 				getAllDirList(di);
 				
 			}
-			parF = (MDIParent) this.MdiParent ;
+			mdiParent = (MDIParent) this.MdiParent ;
 			progressBar1.Value = 0;
 			label1.Text = "Folders have been synched";
-			parF.refreshFreeSpaceIndicator();
+			mdiParent.refreshFreeSpaceIndicator();
 			MDIParent.lForm.Close() ; 
 			MessageBox.Show(count + " Folder(s) have been synched.");
 			this.Close();
