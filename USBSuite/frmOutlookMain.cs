@@ -181,7 +181,7 @@ namespace USB_Suite
 
 		private void pbLaunchOutlook_Click(object sender, System.EventArgs e)
 		{
-			MSOutlookHelper.MSOutlookHelper objOutlook = new MSOutlookHelper.MSOutlookHelper(MDIParent.CONST_PST_FILE_PATH, Convert.ToDecimal(0));
+			MSOutlookHelper.MSOutlookHelper objOutlook = new MSOutlookHelper.MSOutlookHelper(MDIParent.CONST_PST_FILE_PATH, 0);
 			objOutlook.LaunchOutlook();
 		}
 

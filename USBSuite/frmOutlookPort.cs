@@ -38,8 +38,8 @@ namespace USB_Suite
 
 		#endregion
 		private GroupBox groupBox1;
-		private bool PbFlgSndrRoot = false;
-		private bool PbFlgSndrChild = false;
+		private bool cascadingFromParent = false;
+		private bool cascadingFromChild = false;
 		private System.Windows.Forms.TreeNode parentNode = null;
 		private Panel panel1;
 		private GroupBox gbDays;
@@ -395,8 +395,6 @@ namespace USB_Suite
 
 			MAPIFolder folder = objOutlookNameSpace.Folders.GetFirst();
 
-			Folders folders = folder.Folders;
-
 			tvOutlookFolders.Nodes.Clear();
 			tvOutlookFolders.Nodes.Add(msOutlookHelper.GetFolders(folder));
 			tvOutlookFolders.TopNode.Expand();
@@ -502,7 +500,7 @@ namespace USB_Suite
 							l_lastForm.label1.Text = "\n Transferring Calendar...";
 							Application.DoEvents();
 
-							msOutlookHelper.TransferCalender();
+							msOutlookHelper.TransferCalendar();
 							l_lastForm.label1.Text += "\n Calendar Transfer Complete.";
 							Application.DoEvents();
 
@@ -555,9 +553,8 @@ namespace USB_Suite
 				}
 					
 			}
-			catch (Exception p_Exception)
+			catch (Exception)
 			{
-				p_Exception.Message.ToString();
 			}
 		}
 
@@ -625,7 +622,7 @@ namespace USB_Suite
 		
 					// Values are read back as the "True"/"False" and number text that SaveSettings
 					// writes.
-					String value = doc.InnerXml.ToString();
+					String value = doc.InnerXml;
 					chkInbox.Checked = Convert.ToBoolean(Utility.GetNodeValue(value,"inbox"));
 					chkContacts.Checked = Convert.ToBoolean(Utility.GetNodeValue(value,"contacts"));
 					chkCalendar.Checked = Convert.ToBoolean(Utility.GetNodeValue(value,"calendar"));
@@ -656,18 +653,18 @@ namespace USB_Suite
 				{
 					// Set inside the loop, because each child's own AfterCheck clears it after its
 					// cascade, and the next sibling must still count as parent-driven.
-					PbFlgSndrRoot = true;
+					cascadingFromParent = true;
 					// Raises BeforeCheck and AfterCheck for the child, so the whole branch is
 					// updated depth first.
 					child.Checked = node.Checked;
 				}
-				PbFlgSndrRoot = false;
+				cascadingFromParent = false;
 			}
-			if(parentNode!=null && PbFlgSndrChild==false)
+			if(parentNode!=null && cascadingFromChild==false)
 			{
 				// Set before assigning so the parent's own AfterCheck does not try to propagate
 				// upward again.
-				PbFlgSndrChild = true;
+				cascadingFromChild = true;
 				// The parent then pushes this state down to all its children, so changing one
 				// subfolder changes its whole top-level branch.
 				parentNode.Checked = e.Node.Checked;
@@ -689,9 +686,9 @@ namespace USB_Suite
 		{
 			// Only user clicks record a parent; changes cascaded from a parent skip this. Children
 			// of "Personal Folders" record none either.
-			if(e.Node.Parent!=null && e.Node.Parent.Text!="Personal Folders" && !PbFlgSndrRoot)
+			if(e.Node.Parent!=null && e.Node.Parent.Text!="Personal Folders" && !cascadingFromParent)
 			{
-				PbFlgSndrChild = false;
+				cascadingFromChild = false;
 				// The ancestor just below the root; AfterCheck gives it this node's new state.
 				parentNode = GetParent(e.Node);
 			}

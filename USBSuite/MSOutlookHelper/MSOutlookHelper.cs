@@ -162,7 +162,7 @@ namespace MSOutlookHelper
 			path.RemoveAt(path.Count - 1);
 		}
 
-		public void TransferCalender()
+		public void TransferCalendar()
 		{
 			Session.GetDefaultFolder(OlDefaultFolders.olFolderCalendar).CopyTo(PstRoot);
 		}
