@@ -49,7 +49,7 @@ namespace USB_Suite
             this.pictureBox1.Size = new System.Drawing.Size(0xa8, 0x30);
             this.pictureBox1.TabIndex = 2;
             this.pictureBox1.TabStop = false;
-            this.pictureBox1.Click += new System.EventHandler(this.button1_Click);
+            this.pictureBox1.Click += new System.EventHandler(this.pictureBox1_Click);
             this.pictureBox1.MouseEnter += new System.EventHandler(this.pictureBox1_MouseEnter);
             this.pictureBox1.MouseLeave += new System.EventHandler(this.pictureBox1_MouseLeave);
             this.imageList1.ColorDepth = System.Windows.Forms.ColorDepth.Depth32Bit;
@@ -83,7 +83,7 @@ namespace USB_Suite
             this.pictureBox5.Size = new System.Drawing.Size(0xa8, 0x30);
             this.pictureBox5.TabIndex = 8;
             this.pictureBox5.TabStop = false;
-            this.pictureBox5.Click += new System.EventHandler(this.button2_Click);
+            this.pictureBox5.Click += new System.EventHandler(this.pictureBox5_Click);
             this.pictureBox5.MouseEnter += new System.EventHandler(this.pictureBox5_MouseEnter);
             this.pictureBox5.MouseLeave += new System.EventHandler(this.pictureBox1_MouseLeave);
             this.pictureBox6.Image = (System.Drawing.Image) aResourceManager.GetObject("pictureBox6.Image");
@@ -111,7 +111,7 @@ namespace USB_Suite
             base.VisibleChanged += new System.EventHandler(this.PM_options_VisibleChanged);
             base.ResumeLayout(false);
         }
-        private void button2_Click(object sender, EventArgs e)
+        private void pictureBox5_Click(object sender, EventArgs e)
         {
             // The previous manager is closed and disposed so that only one instance stays
             // referenced.
@@ -134,7 +134,7 @@ namespace USB_Suite
             MDIParent.pm.Location = new System.Drawing.Point(0, 0);
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void pictureBox1_Click(object sender, EventArgs e)
         {
             // The previous profiles panel is closed and leaves panelHash, so that only one stays.
             if (MDIParent.pc != null)
@@ -197,9 +197,9 @@ namespace USB_Suite
 
         private void pictureBox2_Click(object sender, EventArgs e)
         {
-            string name = Environment.GetEnvironmentVariable("ProgramFiles");
-            name = name + @"\Internet Explorer\iexplore.exe";
-            ProcessStartInfo info = new ProcessStartInfo(name);
+            string iexplorePath = Environment.GetEnvironmentVariable("ProgramFiles");
+            iexplorePath = iexplorePath + @"\Internet Explorer\iexplore.exe";
+            ProcessStartInfo info = new ProcessStartInfo(iexplorePath);
             Process.Start(info);
         }
 

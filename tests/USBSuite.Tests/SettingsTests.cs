@@ -106,10 +106,10 @@ namespace USBSuite.Tests
 				PM_options options = MDIParent.pmo;
 				Assert.True(options.Visible);
 
-				Ui.Click(options, "button1_Click");
+				Ui.Click(options, "pictureBox1_Click");
 				Assert.True(MDIParent.pc.Visible);
 				Assert.Equal(options.MdiParent, MDIParent.pc.MdiParent);
-				Ui.Click(options, "button2_Click");
+				Ui.Click(options, "pictureBox5_Click");
 				Assert.True(MDIParent.pm.Visible);
 				Assert.False(MDIParent.pc.Visible);
 				Ui.Click(options, "pictureBox2_Click");
